@@ -254,4 +254,26 @@ namespace BCL
       public double tol;
     }
   }
+  /// <summary>Relation codes, the same values as BCLconstant.XPRB_E, XPRB_L and XPRB_G.</summary>
+  public static class XPRBrel
+  {
+    public const int EQ = BCLconstant.XPRB_E;
+    public const int LEQ = BCLconstant.XPRB_L;
+    public const int GEQ = BCLconstant.XPRB_G;
+  }
+
+  /// <summary>Object kinds for name lookups, the codes of BCLconstant.XPRB_VAR, XPRB_CTR, XPRB_SOS and XPRB_IDX.</summary>
+  public enum BCLType
+  {
+    XB_XPRBvar = BCLconstant.XPRB_VAR,
+    XB_XPRBctr = BCLconstant.XPRB_CTR,
+    XB_XPRBsos = BCLconstant.XPRB_SOS,
+    XB_XPRBindexSet = BCLconstant.XPRB_IDX
+  }
+
+  /// <summary>Cut types, the relation codes of BCLconstant.</summary>
+  public enum XPRBcutType
+  {
+    XB_G = BCLconstant.XPRB_G
+  }
 }

@@ -702,7 +702,7 @@ namespace BCL
             // A null variable is sent as a zero handle, which asks for the coefficient tied to no
             // variable, the same handle that addTerm(double) and setTerm(double) use for constant
             // terms.
-            IntPtr v = var == null ? IntPtr.Zero : var.getvarRef();
+            IntPtr v = var is null ? IntPtr.Zero : var.getvarRef();
             try { return DllImports.xbgetcoeff(ctrRef, v); }
             finally
             {
@@ -714,8 +714,8 @@ namespace BCL
         {
 
             // Either variable may be null and is then sent as a zero handle.
-            IntPtr v1 = var1 == null ? IntPtr.Zero : var1.getvarRef();
-            IntPtr v2 = var2 == null ? IntPtr.Zero : var2.getvarRef();
+            IntPtr v1 = var1 is null ? IntPtr.Zero : var1.getvarRef();
+            IntPtr v2 = var2 is null ? IntPtr.Zero : var2.getvarRef();
             try { return DllImports.xbgetqcoeff(ctrRef, v1, v2); }
             finally
             {

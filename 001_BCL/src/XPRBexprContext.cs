@@ -51,7 +51,7 @@ namespace BCL {
                 expressionRefs.Remove(reference);
                 if(reference.IsAlive) {
                   XPRBexpr expr = (XPRBexpr)reference.Target;
-                    if(expr != null) {
+                    if(expr is not null) {
                         expr.Dispose();
                     }
                 }

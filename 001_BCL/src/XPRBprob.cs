@@ -2189,6 +2189,31 @@ namespace BCL
         }
 
         /// <summary>
+        /// Retrieves the variables, constraints and SOSs of IIS number <c>num</c>; a null list is left out.
+        /// </summary>
+        /// @class prob
+        public unsafe void getIIS(IList vars, IList ctrs, IList soss, int num) {
+            IntPtr varRefs, ctrRefs, sosRefs;
+            int nVars, nCtrs, nSoss;
+            try{
+                if (DllImports.xbgetmiis_prob(prob_ref, &varRefs, &nVars, &ctrRefs, &nCtrs, &sosRefs, &nSoss, num) != 0)
+                    return;
+                // The native arrays are freed when these holders are disposed.
+                using (IISMem vm = new IISMem(varRefs), cm = new IISMem(ctrRefs), sm = new IISMem(sosRefs)) {
+                    for (int i = 0; vars != null && i < nVars; i++)
+                        vars.Add(new XPRBvar(((IntPtr*)varRefs)[i], this));
+                    for (int i = 0; ctrs != null && i < nCtrs; i++)
+                        ctrs.Add(new XPRBctr(((IntPtr*)ctrRefs)[i], this));
+                    for (int i = 0; soss != null && i < nSoss; i++)
+                        soss.Add(new XPRBsos(((IntPtr*)sosRefs)[i], this));
+                }
+            }
+            finally{
+                GC.KeepAlive(this);
+            }
+        }
+
+        /// <summary>
         /// Retrieves the variable related to the input name.
         /// </summary>
         /// <param name="name">A string containing the variable name.</param>

@@ -64,7 +64,7 @@ namespace BCL
     /// <param name="l"><c>XPRBexpr</c>to base the SOS on.</param>
     public void assign(XPRBexpr l)
     {
-        int xb_retval = DllImports.xbsetsos(sosRef, l.expr);
+        DllImports.xbsetsos(sosRef, l.expr);
         // Both the expression and the problem are kept reachable until xbsetsos has returned.
         GC.KeepAlive(l);
         GC.KeepAlive(prob);

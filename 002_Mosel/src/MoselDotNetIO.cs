@@ -440,7 +440,7 @@ namespace Mosel
 		/// <seealso cref="Create(nint, MoselTypeCode, DotNetRawFlags)" />
 		internal static XPRMTypeInitializer Create(nint ctx, MoselTypeCode typecode)
 		{
-			return Create(ctx,typecode,0);
+			return Create(ctx,typecode,default(DotNetRawFlags));
 		}
 		
 		//======Create Method

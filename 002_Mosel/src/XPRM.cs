@@ -724,7 +724,9 @@ namespace Mosel
   
   public enum XPRMVarType
   {
-    NOT = 0, INT, REAL, STRING, BOOL, MPVAR, LINCTR, ARRAY, SET, EXTN = 4095
+    NOT = 0, INT, REAL, STRING, BOOL, MPVAR, LINCTR, ARRAY, SET, EXTN = 4095,
+    /// <summary>Other names for NOT: no type, and the return type of a procedure.</summary>
+    None = NOT, NO = NOT, NBY = NOT
   };
 
   public enum XPRMVarStruct
@@ -734,7 +736,9 @@ namespace Mosel
     /// value EXTN is 4095, and the two can be combined in one int.
     /// </summary>
     CONST=0*0x1000, REF=1*0x1000  , ARRAY=2*0x1000, SET=3*0x1000, LIST=4*0x1000, PROC=5*0x1000,
-    UNION=6*0x1000, MEM=7*0x1000, UTYP=8*0x1000, NTYP=9*0x1000, REC=10*0x1000, PROB=11*0x1000 
+    UNION=6*0x1000, MEM=7*0x1000, UTYP=8*0x1000, NTYP=9*0x1000, REC=10*0x1000, PROB=11*0x1000,
+    /// <summary>Other names for CONST: a plain scalar.</summary>
+    NO=CONST, SCALAR=CONST
   };
   
   // ------------------------ MODEL
@@ -753,12 +757,17 @@ namespace Mosel
   , CloseIndices
   }
 
-  public delegate bool XPRMInitializationFrom(XPRMInitializeContext ictx, string label, XPRMTyped type);
-  public delegate bool XPRMInitializationTo(string label, XPRMValue value);
 
   public interface/*Named*/ XPRMNamed  
   {
     string Name { get; }
+  }
+
+  /// <summary>
+  /// An identifier of a model or module: named and typed.
+  /// </summary>
+  public interface XPRMIdentifier : XPRMObject, XPRMNamed, XPRMTyped
+  {
   }
   
   // ---------------------------------------------- Mosel versions/contexts
@@ -822,7 +831,4 @@ namespace Mosel
     F_ERROR = 8  
   };
 
-  public delegate void XPRMIOCallbackOutputText(XPRMModel model, object obj, string line); 
-  public delegate void XPRMIOCallbackOutput(XPRMModel model, object obj, byte[] buf); 
-  public delegate byte[] XPRMIOCallbackInput(XPRMModel model, object obj, uint maxWrite);
 }

@@ -78,7 +78,7 @@ public class XPRMProcedure : XPRMValue, XPRMIdentifier
 
   internal XPRMProcedure(XPRMModel model, int valueType,
                          nint reference, string name)
-    : this(model, valueType, new(model, reference), name)
+    : this(model, valueType, new XPRMProcedureInfo(model, reference), name)
   { this.dso = null; }
 
   /// <summary>

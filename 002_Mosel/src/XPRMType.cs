@@ -92,6 +92,17 @@ namespace Mosel
 	
 		internal XPRMType(XPRMModel model, int code) : base(model, code) {}
 
+		/// <summary>Type codes of the values that the scalar wrappers and procedures hold.</summary>
+		internal const int INTEGER = (int)XPRMVarType.INT;
+		internal const int REAL = (int)XPRMVarType.REAL;
+		internal const int BOOLEAN = (int)XPRMVarType.BOOL;
+		internal const int STRING = (int)XPRMVarType.STRING;
+		internal const int MPVAR = (int)XPRMVarType.MPVAR;
+		internal const int LINCTR = (int)XPRMVarType.LINCTR;
+		internal const int EXTN = (int)XPRMVarType.EXTN;
+		/// <summary>A user procedure or function.</summary>
+		internal const int USR = (int)XPRMVarStruct.PROC;
+
 		[Obsolete("Use TypeCode property instead", false)]
 		public int getTypeCode()
 		{

@@ -8,6 +8,17 @@ namespace Mosel
      */
     public partial class XPRMArray: XPRMValue
     {
+        /// <summary>
+        /// Wraps the array <c>arrref</c>; its type (with the dynamic flags) and its number of
+        /// dimensions come from the array itself.
+        /// </summary>
+        internal XPRMArray(XPRMObject owner, XPRMVarType type, IntPtr arrref)
+            : base(owner, (arrref == DllImports.NULL ? (int)type : DllImports.XPRMgetarrtype(arrref)) | (int)XPRMVarStruct.ARRAY)
+        {
+            arrRef = arrref;
+            dim = arrref == DllImports.NULL ? 0 : DllImports.XPRMgetarrdim(arrref);
+        }
+
         public override bool Equals(object other)
         {
             XPRMArray o = other as XPRMArray;
