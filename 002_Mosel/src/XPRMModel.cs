@@ -435,9 +435,10 @@ namespace Mosel {
         /// <param name="name">Name of parameter</param>
         public void ResetExecParam(String name) {
             ExecParams=ExecParams.Trim();
-            int np;
-            if((np=ExecParams.IndexOf(name+"="))>=0) {
-                // Rejects matches inside a longer name, such as "xname=" when removing "name".
+            int np=-1;
+            // Skips matches inside a longer name, such as "xname=" when removing "name".
+            while((np=ExecParams.IndexOf(name+"=",np+1))>0 && !char.IsWhiteSpace(ExecParams[np-1]) && ExecParams[np-1]!=',');
+            if(np>=0) {
                 if(np==0 || char.IsWhiteSpace(ExecParams[np-1]) || ExecParams[np-1]==',') {
                     // keep beginning of string
                     int p=np+name.Length+1; // pos. following the `='
@@ -468,7 +469,7 @@ namespace Mosel {
                     // No following comma means this was the last entry, so only the earlier prefix
                     // is kept.
                     if(p<0)
-                        ExecParams=ExecParams.Substring(0,np+1);
+                        ExecParams=ExecParams.Substring(0,np>0?np+1:0);
                     else if(np==0)
                         ExecParams=ExecParams.Substring(p+1);
                     else

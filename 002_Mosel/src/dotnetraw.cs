@@ -70,7 +70,7 @@ namespace Mosel
         /// name with an optional trailing "(...)". Example: "noindex, a.b" gives flags "noindex,"
         /// and name "a.b".
         /// </summary>
-        private static System.Text.RegularExpressions.Regex LABEL_PARSER = new System.Text.RegularExpressions.Regex(@"^\s*([^(]+,)?(\S[^(]*(?:\(.*\))?)\s*$");
+        private static System.Text.RegularExpressions.Regex LABEL_PARSER = new System.Text.RegularExpressions.Regex(@"^\s*([^(]+,)?\s*(\S[^(]*(?:\(.*\))?)\s*$");
 
         /// <summary>
         /// Interprets an initializations label of the form [flags,] name.

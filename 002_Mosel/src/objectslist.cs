@@ -446,7 +446,7 @@ namespace Mosel
                     // Property 0 supplies the type name and property 1 its integer meta value.
                     DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 0, out refres);
                     DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 1, out tmp);
-                    nt=new XPRMNativeType(Model, refres.GetString(), typecode, tmp.integer);
+                    nt=new XPRMNativeType(Model, refres.GetString(), type, tmp.integer);
                 }
                 lst.Add(nt);
             }
