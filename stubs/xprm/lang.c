@@ -562,8 +562,15 @@ xr_model *xr_parse(const char *text, int bim, const char *srcname, int *err, xr_
       p.line = ln = jline;
     }
     if (*s && !p.err) {
+      int top = p.state == TOP && *s != '!';
       if (norm) xb_printf(norm, "%d\t", ln), xb_add(norm, s, strlen(s)), xb_add(norm, "\n", 1);
       line(&p, s);
+      if (top && p.nann) {   /* annotations before a statement outside the blocks are the model's own */
+        p.m->ann = realloc(p.m->ann, (p.m->nann + p.nann) * 2 * sizeof *p.m->ann);
+        memcpy(p.m->ann + 2 * p.m->nann, p.ann, p.nann * 2 * sizeof *p.ann);
+        p.m->nann += p.nann;
+        p.nann = 0;
+      }
     }
     free(s);
   }
@@ -610,5 +617,6 @@ void xr_freemodel(xr_model *m)
     free(s);
   }
   free(m->uses);
+  free(m->ann);
   free(m);
 }

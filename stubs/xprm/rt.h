@@ -10,7 +10,7 @@
 #define EXP __attribute__((visibility("default")))
 
 /* Run results (as the C# XPRMRunResult) */
-enum { RT_OK = 0, RT_ERROR = 11, RT_EXIT = 12, RT_IOERR = 13, RT_STOP = 128 };
+enum { RT_OK = 0, RT_ERROR = 11, RT_EXIT = 12, RT_IOERR = 13, RT_BREAK = 14, RT_STOP = 128 };
 
 typedef struct xr_model xr_model;
 
@@ -30,7 +30,7 @@ typedef struct xr_rec { xr_type *t; XPRMalltypes f[1]; } xr_rec;
 typedef struct xr_mem { void *blkptr; unsigned int size; } xr_mem;
 typedef struct xr_var { int num; double sol, rcost; } xr_var;
 typedef struct xr_lin { int n; xr_var **v; double *c; double cst; int rel, num; double act, dual; } xr_lin;
-typedef struct xr_prob { int status; } xr_prob;
+typedef struct xr_prob { int status, lpstat, iter, sense; double obj; xr_lin *objctr; } xr_prob;  /* status 0: not solved */
 
 const char *xr_str(const char *s);
 int xr_isobj(int code);                 /* value is a reference to an object */
@@ -64,6 +64,8 @@ int xr_out(xr_ctx *ctx, int err, const char *buf, size_t n);
 int xr_pathcheck(const char *str, char *path, int rlen, int acc);
 void xr_finish_streams(void);
 int xr_hasmod(const char *name);
+const XPRMmoddesc *xr_nextmod(const XPRMmoddesc *prev);
+extern const XPRMmoddesc xr_lpsmod;   /* the runtime's own solver module (solve.c) */
 
 /* ---------- models (lang.c, run.c) ---------- */
 typedef struct xr_proc { int type, nbpar; const char *partyp; int line; struct xr_proc *next; } xr_proc;
@@ -107,6 +109,10 @@ struct xr_model {
   xr_stream *ds[3];              /* default streams: input, output, error */
   int running, stop, status, exitcode;
   void *dbgctx;
+  xr_prob main, *sel;            /* the main problem; the problem selected for solution queries */
+  int nann; const char **ann;    /* the model's own annotations: name, value pairs */
+  int nlndx, *lndx, cur;         /* line indices 1..nlndx: their source lines; the current one */
+  char *brk;                     /* breakpoints by line index */
   struct xr_model *next;
 };
 

@@ -1,6 +1,7 @@
 /* Runtime stand-in (libxprm_rt.so): loading the stand-in's own BIM, running a model (parameters,
-   writeln/write, initializations, constraints, exit, stop, reset), and the model's identifiers,
-   procedures, types and properties. */
+   writeln/write, initializations, constraints, exit, stop, reset) under the caller's debugger,
+   and the model's identifiers, procedures, types, properties, annotations, dependencies and
+   requirements. */
 #include "rt.h"
 #include <strings.h>
 
@@ -45,6 +46,32 @@ void xr_freevals(xr_model *m)
 }
 
 /* ---------- loading ---------- */
+static int cmpint(const void *a, const void *b) { return *(const int *)a - *(const int *)b; }
+
+/* Line indices 1..nlndx: the source lines of the statements and procedures, in line order. */
+static void lineindices(xr_model *m)
+{
+  int n = 0;
+  m->lndx = malloc((m->nst + 1) * sizeof(int));
+  for (xr_stmt *st = m->st; st; st = st->next) m->lndx[n++] = st->line;
+  for (xr_ident *id = m->ids; id; id = id->next)
+    for (xr_proc *pr = id->kind == K_PROC ? id->proc : NULL; pr; pr = pr->next) {
+      m->lndx = realloc(m->lndx, (n + 1) * sizeof(int));
+      m->lndx[n++] = pr->line;
+    }
+  qsort(m->lndx, n, sizeof(int), cmpint);
+  for (int i = 0; i < n; i++)
+    if (!m->nlndx || m->lndx[m->nlndx - 1] != m->lndx[i]) m->lndx[m->nlndx++] = m->lndx[i];
+  m->brk = calloc(m->nlndx + 1, 1);
+}
+
+static int lineindex(xr_model *m, int line)
+{
+  for (int i = 0; i < m->nlndx; i++)
+    if (m->lndx[i] == line) return i + 1;
+  return -1;
+}
+
 EXP void *XPRMloadmodsec(const char *bname, const char *intname, const char *options, const char *passfile, const char *privkey, const char *keys)
 {
   size_t len;
@@ -78,6 +105,8 @@ EXP void *XPRMloadmodsec(const char *bname, const char *intname, const char *opt
     m->id = ++lastid;
     m->size = len;
     m->date = time(NULL);
+    m->sel = &m->main;
+    lineindices(m);
     xr_initvals(m);
     m->next = models;
     models = m;
@@ -94,6 +123,8 @@ EXP int XPRMunloadmod(void *model)
   if (*pp) *pp = m->next;
   for (int i = 0; i < 3; i++)
     if (m->ds[i]) xs_close(m->ds[i]);
+  free(m->lndx);
+  free(m->brk);
   xr_freemodel(m);
   return 0;
 }
@@ -164,6 +195,7 @@ static int ctr(xr_model *m, xr_stmt *st)
       l->c[l->n++] = c;
     }
   }
+  if (m->main.status) m->main.status |= l == m->main.objctr ? 32 : 16;   /* changed since the solve */
   return RT_OK;
 }
 
@@ -288,13 +320,25 @@ EXP int XPRMdbg_runmod(void *model, int *returned, const char *parlist, int (*cb
   m->stop = 0;
   xr_freevals(m);
   xr_initvals(m);
+  memset(&m->main, 0, sizeof m->main);
+  m->sel = &m->main;
   m->status = setparams(m, parlist) ? RT_ERROR : RT_OK;
   m->running = 1;
+  int step = 0, runto = 0;
   for (xr_stmt *st = m->st; st && m->status == RT_OK; st = st->next) {
+    m->cur = lineindex(m, st->line);
+    /* the debugger's answer: -3 stop, -2 or -1 break at the next statement, 0 continue, >0 run to that index */
+    if (cb && (m->brk[m->cur] || step || m->cur == runto)) {
+      int a = cb(dbgctx, RT_BREAK, m->cur);
+      if (a == -3) { m->status = RT_STOP; break; }
+      step = a == -1 || a == -2;
+      runto = a > 0 ? a : 0;
+    }
     m->status = exec(m, st);
     if (m->stop && m->status == RT_OK) m->status = RT_STOP;
   }
   m->running = 0;
+  m->cur = 0;
   *returned = m->exitcode;
   return m->status;
 }
@@ -308,7 +352,106 @@ EXP void XPRMresetmod(void *model)
   if (!m || m->running) return;
   xr_freevals(m);
   xr_initvals(m);
+  memset(&m->main, 0, sizeof m->main);
+  m->sel = &m->main;
   m->status = m->exitcode = 0;
+}
+
+/* ---------- debugger ---------- */
+EXP int XPRMdbg_getnblndx(void *model) { return ((xr_model *)model)->nlndx + 1; }
+
+EXP int XPRMdbg_setbrkp(void *model, int lindex)
+{
+  xr_model *m = model;
+  if (lindex < 1 || lindex > m->nlndx) return 1;
+  m->brk[lindex] = 1;
+  return 0;
+}
+
+EXP int XPRMdbg_clearbrkp(void *model, int lindex)
+{
+  xr_model *m = model;
+  if (lindex == -1) memset(m->brk, 0, m->nlndx + 1);
+  else if (lindex < 1 || lindex > m->nlndx) return 1;
+  else m->brk[lindex] = 0;
+  return 0;
+}
+
+/* Only the main level exists (procedure bodies are not run): its current line index. */
+EXP int XPRMdbg_setstacklev(void *model, int level)
+{
+  xr_model *m = model;
+  return level == 0 && m->running ? m->cur : -1;
+}
+
+EXP int XPRMdbg_getlocation(void *model, int lindex, int *line, const char **filename)
+{
+  xr_model *m = model;
+  if (lindex < 1 || lindex > m->nlndx) return 1;
+  *line = m->lndx[lindex - 1];
+  *filename = m->srcname;
+  return 0;
+}
+
+EXP int XPRMdbg_findproclndx(void *model, void *proc) { return proc ? lineindex(model, ((xr_proc *)proc)->line) : -1; }
+
+/* ---------- annotations, dependencies, requirements ---------- */
+EXP const char *XPRMgetnextanident(void *model, void **ref)
+{
+  xr_ident *id = *ref ? ((xr_ident *)*ref)->next : ((xr_model *)model)->ids;
+  while (id && !id->nann) id = id->next;
+  *ref = id;
+  return id ? id->name : NULL;
+}
+
+/* Name, value pairs of the identifier's annotations (the model's own for NULL) whose names start
+   with prefix; returns the number of strings, of which at most maxann are stored. */
+EXP int XPRMgetannotations(void *model, const char *ident, const char *prefix, const char **ann, int maxann)
+{
+  xr_model *m = model;
+  xr_ident *id = ident ? xr_findid(m, ident) : NULL;
+  int n = ident ? (id ? id->nann : 0) : m->nann, k = 0;
+  const char **a = ident ? (id ? id->ann : NULL) : m->ann;
+  for (int i = 0; i < n; i++)
+    if (!prefix || !strncmp(a[2 * i], prefix, strlen(prefix))) {
+      if (ann && k + 1 < maxann) ann[k] = a[2 * i], ann[k + 1] = a[2 * i + 1];
+      k += 2;
+    }
+  return k;
+}
+
+/* The modules of "uses" (no packages in the subset), with the version of the registered module. */
+EXP void *XPRMgetnextdep(void *model, void *p, const char **name, int *version, int *what)
+{
+  xr_model *m = model;
+  const char **u = p ? (const char **)p + 1 : m->uses;
+  const XPRMmoddesc *d = NULL;
+  if (!m->nuses || u >= m->uses + m->nuses) return NULL;
+  while ((d = xr_nextmod(d)) && strcmp(d->name, *u));
+  *name = *u;
+  *version = d ? d->version : 0;
+  *what = 0;
+  return u;
+}
+
+EXP void *XPRMgetnextreq(void *model, void *ref, const char **name, int *type, void **data)
+{
+  xr_ident *id = ref ? ((xr_ident *)ref)->next : ((xr_model *)model)->ids;
+  while (id && !id->req) id = id->next;
+  if (!id) return NULL;
+  *name = id->name;
+  *type = id->code;
+  *data = id->val.ref;
+  return id;
+}
+
+/* Loaded models that use the module. */
+int xr_modrefs(const char *name)
+{
+  int n = 0;
+  for (xr_model *m = models; m; m = m->next)
+    for (int i = 0; i < m->nuses; i++) n += !strcmp(m->uses[i], name);
+  return n;
 }
 
 /* ---------- identifiers, procedures, types, properties ---------- */

@@ -73,7 +73,7 @@ static const XPRMiodrv owndrv[] = {
 
 /* ---------- module registry ---------- */
 typedef struct xr_mod { const XPRMmoddesc *d; struct xr_mod *next; } xr_mod;
-static xr_mod *mods;
+static xr_mod own = { &xr_lpsmod, NULL }, *mods = &own;   /* the runtime's own module stays last */
 
 static xr_mod *findmod(const char *name)
 {
@@ -96,6 +96,34 @@ EXP const XPRMnitable *XPRMregmod(const XPRMmoddesc *desc)
 
 int xr_hasmod(const char *name) { return findmod(name) != NULL; }
 
+const XPRMmoddesc *xr_nextmod(const XPRMmoddesc *prev)
+{
+  xr_mod *m = mods;
+  while (prev && m && m->d != prev) m = m->next;
+  if (prev && m) m = m->next;
+  return m ? m->d : NULL;
+}
+
+/* The runtime's own drivers (no module), then those of each module. */
+EXP void *XPRMgetnextiodrv(void *prev, const char **name, const char **module, const char **info)
+{
+  const XPRMiodrv *d = prev;
+  const XPRMmoddesc *md = NULL;
+  size_t nown = sizeof owndrv / sizeof *owndrv;
+  if (!d) d = owndrv;
+  else if (d >= owndrv && d < owndrv + nown - 1) d++;
+  else {
+    for (md = xr_nextmod(NULL); md && !(d >= md->drivers && d < md->drivers + md->nbdrv); md = xr_nextmod(md));
+    if (md && d + 1 < md->drivers + md->nbdrv) d++;
+    else for (d = NULL; !d && (md = xr_nextmod(md));) d = md->nbdrv ? md->drivers : NULL;
+  }
+  if (!d) return NULL;
+  *name = d->name;
+  *module = md ? md->name : NULL;
+  *info = d->info;
+  return (void *)d;
+}
+
 static const XPRMiodrv *finddrv(const char *name, size_t len)
 {
   for (size_t i = 0; i < sizeof owndrv / sizeof *owndrv; i++)
@@ -117,7 +145,7 @@ void xr_finish_streams(void)
 {
   for (int i = 0; i < 3; i++)
     if (gds[i]) { xs_close(gds[i]); gds[i] = NULL; }
-  while (mods) { xr_mod *m = mods; mods = m->next; free(m); }
+  while (mods != &own) { xr_mod *m = mods; mods = m->next; free(m); }
 }
 
 /* ---------- streams ---------- */

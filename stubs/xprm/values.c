@@ -77,8 +77,8 @@ XPRMalltypes xr_new(xr_model *m, int code)
   } else if (s == XPRM_STR_CONST || s == XPRM_STR_REF) {
     xr_type *ut = xr_findtype(m, t);
     if (t == XPRM_TYP_STRING) v.string = xr_str("");
-    else if (t == XPRM_TYP_MPVAR) v.ref = calloc(1, sizeof(xr_var));
-    else if (t == XPRM_TYP_LINCTR) v.ref = calloc(1, sizeof(xr_lin));
+    else if (t == XPRM_TYP_MPVAR) v.ref = calloc(1, sizeof(xr_var)), ((xr_var *)v.ref)->num = -1;   /* not in the problem */
+    else if (t == XPRM_TYP_LINCTR) v.ref = calloc(1, sizeof(xr_lin)), ((xr_lin *)v.ref)->num = -1;
     else if (t == XPRM_TYP_ANY) v.ref = calloc(1, sizeof(xr_union));
     else if (t == XPRM_TYP_MPPROB) v.ref = calloc(1, sizeof(xr_prob));
     else if (ut) {

@@ -70,11 +70,19 @@ typedef struct {
   int (*initto)(XPRMctx ctx, void *stream, int nbrec, const char **labels, int *types, void **adrs);
 } XPRMiodrv;
 
+/* What else a module declares: a procedure ('p': text = parameter types, type = return type), a
+   constant ('c': type, val), a type ('t': type = its property flags) or a parameter ('r': text =
+   description, type, val = default). */
+typedef struct { int kind; const char *name, *text; int type; XPRMalltypes val; } XPRMdsoitem;
+
 typedef struct {
   const char *name;
   int version;
   int nbdrv;
   const XPRMiodrv *drivers;
+  int nbitems;                    /* optional from here on */
+  const XPRMdsoitem *items;
+  int (*getparam)(XPRMctx ctx, const char *name, XPRMalltypes *val);   /* a parameter's value in a model */
 } XPRMmoddesc;
 
 /* The runtime's functions a module calls (its native interface). Objects are the runtime's own
