@@ -52,9 +52,10 @@ namespace Mosel
             }
             catch (Exception e)
             {
-                // Wraps any exception with the record label to show which record failed; the label
-                // stays "<unknown>" if decoding it failed.
-                throw new XPRMException("{0} in line '{1}'", e.Message, label);
+                // Reports any exception with the record label to show which record failed (the label
+                // stays "<unknown>" if decoding it failed); nothing may be thrown into native code.
+                DllImports.XPRMnifct_dispmsg(reference, String.Format("{0} in line '{1}'\n", e.Message, label));
+                return 1;
             }
         }
 
@@ -105,7 +106,8 @@ namespace Mosel
             }
             catch (Exception e)
             {
-                throw new XPRMException("{0} in line '{1}'", e.Message, label);
+                DllImports.XPRMnifct_dispmsg(reference, String.Format("{0} in line '{1}'\n", e.Message, label));
+                return 1;
             }
         }
 

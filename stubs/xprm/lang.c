@@ -448,6 +448,28 @@ static void statement(P *p)
   } else perr(p, 1, "syntax error");
 }
 
+/* "[A, B, ...]" in an initializations block: one item, the untyped list of the identifiers
+   (built when the block runs); its members are kept as the index sets of an array are. */
+static xr_ident *group(P *p, xr_ident *first)
+{
+  xr_ident *g = calloc(1, sizeof *g);
+  g->name = xr_str("");
+  g->code = XPRM_STR_LIST;
+  g->kind = K_VAR;
+  g->idx = malloc(64 * sizeof *g->idx);
+  g->idx[g->dim++] = first;
+  while (!p->err && g->dim < 64 && accept(p, ',')) {
+    const char *nm = name(p);
+    xr_ident *id = nm ? xr_findid(p->m, nm) : NULL;
+    if (nm && (!id || id->kind == K_PROC)) perr(p, 2, "unknown identifier '%s'", nm);
+    g->idx[g->dim++] = id;
+  }
+  if (!p->err && expect(p, ']')) return g;
+  free(g->idx);
+  free(g);
+  return NULL;
+}
+
 static void line(P *p, const char *text)
 {
   if (p->state == SKIP) {   /* bodies are not compiled */
@@ -485,10 +507,12 @@ static void line(P *p, const char *text)
   else if (p->state == INIT) {
     if (acceptw(p, "end-initializations")) { p->state = TOP; atend(p); return; }
     while (!p->err && peek(p)->k) {
+      int grp = accept(p, '[');
       const char *nm = name(p), *lb;
       xr_ident *id = nm ? xr_findid(p->m, nm) : NULL;
       if (!nm) return;
       if (!id || id->kind == K_PROC) { perr(p, 2, "unknown identifier '%s'", nm); return; }
+      if (grp && !(id = group(p, id))) return;
       lb = nm;
       if (acceptw(p, "as")) {
         if (peek(p)->k != 's') { perr(p, 1, "label expected"); return; }
@@ -591,6 +615,9 @@ static void freeexpr(xr_expr *e)
 void xr_freemodel(xr_model *m)
 {
   xr_freevals(m);
+  for (xr_stmt *s = m->st; s; s = s->next)
+    for (int i = 0; i < s->n; i++)
+      if (!*s->ids[i]->name) free(s->ids[i]->idx), free(s->ids[i]);
   while (m->ids) {
     xr_ident *i = m->ids;
     m->ids = i->next;

@@ -167,6 +167,16 @@ static int ctr(xr_model *m, xr_stmt *st)
   return RT_OK;
 }
 
+/* The list an item "[A, B]" stands for while its block runs: the identifiers' own objects. */
+static void group(xr_ident *g, int make)
+{
+  xr_list *l = g->val.ref;
+  for (xr_lnode *n = l ? l->first : NULL, *nx; n; n = nx) nx = n->next, free(n);
+  free(l);
+  g->val.ref = make ? calloc(1, sizeof *l) : NULL;
+  for (int k = 0; make && k < g->dim; k++) lst_add(g->val.ref, g->idx[k]->code, g->idx[k]->val);
+}
+
 /* An initializations block: through the driver's own initfrom/initto when its open took the
    block over (cleared XPRM_F_INIT), otherwise as text through the stream. */
 static int init(xr_model *m, xr_stmt *st)
@@ -176,6 +186,8 @@ static int init(xr_model *m, xr_stmt *st)
   xr_stream *s;
   if (ev(m, st->e, &f) < 0) return RT_ERROR;
   if (!(s = xs_open(&m->ctx, f.string, XPRM_F_INIT | (to ? XPRM_F_WRITE : 0)))) return RT_IOERR;
+  for (int i = 0; i < st->n; i++)
+    if (!*st->ids[i]->name) group(st->ids[i], 1);
   if (!(s->mode & XPRM_F_INIT)) {
     int *types = malloc(st->n * sizeof(int)), *nbread = calloc(st->n, sizeof(int));
     void **adrs = malloc(st->n * sizeof(void *));
@@ -204,6 +216,8 @@ static int init(xr_model *m, xr_stmt *st)
     free(b.p);
   }
   if (xs_close(s) && r == RT_OK) r = RT_IOERR;
+  for (int i = 0; i < st->n; i++)
+    if (!*st->ids[i]->name) group(st->ids[i], 0);
   if (r != RT_OK) xr_msg(&m->ctx, 1, "Line %d: initializations %s '%s' failed.\n", st->line, to ? "to" : "from", f.string);
   return r;
 }
