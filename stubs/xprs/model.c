@@ -31,6 +31,15 @@ void expr_set(expr *e, var *v, var *w, double c, int add)
   }
 }
 
+/* Sets the value of v in a list of (variable, value) pairs, where a zero value stays. */
+void pair_set(expr *e, var *v, double c)
+{
+  int i = find(e, v, NULL);
+  if (i < 0 && e->n == e->cap) e->t = xb_realloc(e->t, (e->cap = e->cap ? 2 * e->cap : 4) * sizeof *e->t);
+  if (i < 0) e->t[i = e->n++] = (term){v, NULL, 0};
+  e->t[i].c = c;
+}
+
 void expr_clear(expr *e)
 {
   xb_free(e->t);

@@ -1,7 +1,8 @@
 /* Part of the replacement for the native modelling layer "xprs": loads a problem's matrix into
  * lp_solve, solves LPs and MIPs there (partial integers by splitting at their limit, indicator
- * constraints as big-M rows over the variable bounds), takes back solution values, duals,
- * reduced costs and ranges, and writes LP and MPS files and directives. */
+ * constraints as big-M rows over the variable bounds, SOS, added cuts, a loaded basis, MIP
+ * starts), takes back solution values, duals, reduced costs and ranges, saves bases, finds an
+ * IIS by a deletion filter over re-solves, and writes LP and MPS files and directives. */
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -20,6 +21,7 @@ void lp_drop(prob *p)
 {
   if (p->lp) delete_lp(p->lp);
   p->lp = NULL;
+  p->qp = 0;
   p->stat &= ~(S_GEN | S_DIR | S_MOD);
 }
 
@@ -136,14 +138,17 @@ static lprec *build(prob *p, int mip, unsigned mask, const char *alg, int *cross
     if (c->type == R_R && !c->ind && c->hi < XB_INF && c->lo > -XB_INF) set_rh_range(lp, c->row + 1, c->hi - c->lo);
   }
   set_add_rowmode(lp, FALSE);
-  if (p->obj) {
-    if (expr_degree(&p->obj->e) > 1) {
-      xb_err(p, 6, 0, "a quadratic objective is not supported by the solver");
-      delete_lp(lp);
-      return NULL;
-    }
+  for (int i = 0; mip && i < p->soss.n; i++) {
+    sos *s = p->soss.a[i];
+    int *col = malloc((s->e.n + 1) * sizeof *col);
+    double *ref = malloc((s->e.n + 1) * sizeof *ref);
+    for (int j = 0; j < s->e.n; j++) col[j] = s->e.t[j].v->col + 1, ref[j] = s->e.t[j].c;
+    if (s->e.n) add_SOS(lp, s->name, s->type + 1, s->prio, s->e.n, col, ref);
+    free(col); free(ref);
+  }
+  if (p->obj) {         /* the linear part; qp_solve takes a quadratic one to CLP */
     double *o = calloc(n + 1, sizeof *o);
-    for (int i = 0; i < p->obj->e.n; i++) if (p->obj->e.t[i].v) o[p->obj->e.t[i].v->col + 1] += p->obj->e.t[i].c;
+    for (int i = 0; i < p->obj->e.n; i++) if (p->obj->e.t[i].v && !p->obj->e.t[i].w) o[p->obj->e.t[i].v->col + 1] += p->obj->e.t[i].c;
     set_obj_fn(lp, o);
     set_rh(lp, 0, expr_const(&p->obj->e));
     if (p->obj->name) set_row_name(lp, 0, p->obj->name);
@@ -184,12 +189,29 @@ static void fetch(prob *p, lprec *lp, int duals)
   p->stat |= S_SOL;
 }
 
-/* lp_solve's result; an "optimal" infinite value (as it answers without rows) is unbounded. */
-static int solved(lprec *lp, int cross)
+static int qobj(prob *p) { return p->obj && expr_degree(&p->obj->e) > 1; }
+
+/* The added cuts as rows. */
+static void cutrows(prob *p, lprec *lp)
 {
-  int r = cross ? INFEASIBLE : solve(lp);
+  for (int i = 0; i < p->cuts.n; i++) {
+    cut *c = p->cuts.a[i];
+    char name[24];
+    snprintf(name, sizeof name, "cut%d", i + 1);
+    ctr t = {.p = p, .name = name, .e = c->e, .row = -1};
+    if (c->added) row(lp, &t, NULL, 0, c->type == R_L ? LE : c->type == R_G ? GE : EQ, -expr_const(&c->e), "");
+  }
+}
+
+/* Solves with the added cuts, from a loaded basis that fits, by CLP for a quadratic objective;
+ * lp_solve's result, where an "optimal" infinite value (as it answers without rows) is unbounded. */
+static int solved(prob *p, lprec *lp, int cross)
+{
+  cutrows(p, lp);
+  if (p->bas && p->bas[0] == 1 + get_Nrows(lp) + get_Ncolumns(lp)) set_basis(lp, p->bas + 1, TRUE);
+  int r = cross ? INFEASIBLE : p->qp ? qp_solve(p, lp) : solve(lp);
   double *x;
-  if (r == OPTIMAL && get_ptr_variables(lp, &x))
+  if (r == OPTIMAL && !p->qp && get_ptr_variables(lp, &x))
     for (int i = 0; i < get_Ncolumns(lp); i++) if (fabs(x[i]) >= 1e30) return UNBOUNDED;
   return r;
 }
@@ -200,55 +222,68 @@ static int lpstat(int r)
     : r == SUBOPTIMAL ? LP_UNF : LP_UNS;
 }
 
-/* Solves the LP relaxation and, for a MIP with discrete variables, the MIP over every split of
- * its partial integer variables, keeping the best solution. */
-static int run(prob *p, int mip, const char *alg)
+/* Forgets the problem's solution. */
+void unsolve(prob *p)
 {
-  if (!p) return xb_err(NULL, 1, 0, "invalid problem");
-  int disc = 0, npi = 0;
-  lp_drop(p);
   p->stat &= ~S_SOL;
   p->objval = 0;
-  p->lpstat = p->mipstat = 0;
   for (int i = 0; i < p->vars.n; i++) {
     var *v = p->vars.a[i];
     v->sol = v->rc = 0;
     memset(v->rng, 0, sizeof v->rng);
-    disc |= v->type != T_PL;
-    npi += v->type == T_PI;
   }
   for (int i = 0; i < p->ctrs.n; i++) {
     ctr *c = p->ctrs.a[i];
     c->dual = 0;
     memset(c->rng, 0, sizeof c->rng);
   }
+}
+
+/* Solves the LP relaxation and, for a MIP with discrete variables, the MIP over every split of
+ * its partial integer variables, first with each MIP start fixed, keeping the best solution (a
+ * later one only when it is strictly better). */
+static int run1(prob *p, int mip, const char *alg)
+{
+  int disc = p->soss.n > 0, npi = 0;
+  lp_drop(p);
+  unsolve(p);
+  p->lpstat = p->mipstat = 0;
+  for (int i = 0; i < p->vars.n; i++) {
+    var *v = p->vars.a[i];
+    disc |= v->type != T_PL;
+    npi += v->type == T_PI;
+  }
   if (npi > 16) return xb_err(p, 6, 0, "too many partial integer variables");
+  if ((p->qp = qobj(p)) && mip && disc) return xb_err(p, 6, 0, "a quadratic objective with MIP entities is not supported by the solver");
   int cross = 0;
   lprec *lp = build(p, 0, 0, alg, &cross), *best = NULL;
   if (!lp) return 1;
-  p->lpstat = lpstat(solved(lp, cross));
+  p->lpstat = lpstat(solved(p, lp, cross));
   if (!mip || !disc || p->lpstat == LP_INF) {
     p->mipstat = !mip ? (p->lpstat == LP_OPT ? MIP_LPOPT : MIP_LPNOT)
       : p->lpstat == LP_OPT ? MIP_OPT : p->lpstat == LP_INF ? MIP_INF : p->lpstat == LP_UNB ? MIP_UNB : MIP_NOSOL;
-    if (p->lpstat == LP_OPT) fetch(p, lp, 1);
+    if (p->lpstat == LP_OPT && !p->qp) fetch(p, lp, 1);
     p->lp = lp;
     p->stat |= S_GEN;
     return 0;
   }
   delete_lp(lp);
-  int st = MIP_INF, unb = 0;
-  for (unsigned mask = 0; mask < 1u << npi; mask++) {
+  int st = MIP_INF, unb = 0, ns = p->starts.n;
+  for (unsigned k = 0; k < (ns + 1u) << npi; k++) {
+    unsigned mask = k & ((1u << npi) - 1);
+    sol *s = (int)(k >> npi) < ns ? p->starts.a[k >> npi] : NULL;
     cross = 0;
     if (!(lp = build(p, 1, mask, alg, &cross))) { if (best) delete_lp(best); return 1; }
-    int r = solved(lp, cross);
-    unb |= r == UNBOUNDED;
+    for (int i = 0; s && i < s->e.n; i++) set_bounds(lp, s->e.t[i].v->col + 1, s->e.t[i].c, s->e.t[i].c);
+    int r = solved(p, lp, cross);
+    unb |= !s && r == UNBOUNDED;
     int found = r == OPTIMAL || r == PRESOLVED || r == SUBOPTIMAL;
-    double o = found ? get_working_objective(lp) : 0;
-    if (found && (!best || (p->sense == 1 ? o > get_working_objective(best) : o < get_working_objective(best)))) {
+    double o = found ? get_working_objective(lp) : 0, b = best ? get_working_objective(best) : 0, eps = 1e-9 * (1 + fabs(b));
+    if (found && (!best || (p->sense == 1 ? o > b + eps : o < b - eps))) {
       if (best) delete_lp(best);
       best = lp;
       st = r == SUBOPTIMAL ? MIP_SOL : MIP_OPT;
-    } else if (!best && mask + 1 == 1u << npi) best = lp;
+    } else if (!best && k + 1 == (ns + 1u) << npi) best = lp;
     else delete_lp(lp);
     if (!found && r != INFEASIBLE && st == MIP_INF) st = MIP_NOSOL;
   }
@@ -257,6 +292,18 @@ static int run(prob *p, int mip, const char *alg)
   p->lp = best;
   p->stat |= S_GEN | dirs(p);
   return 0;
+}
+
+/* A solve uses up the loaded basis, the MIP starts (of a MIP solve) and the cuts added for it alone. */
+static int run(prob *p, int mip, const char *alg)
+{
+  if (!p) return xb_err(NULL, 1, 0, "invalid problem");
+  int r = run1(p, mip, alg);
+  xb_free(p->bas);
+  p->bas = NULL;
+  for (int i = 0; !(p->cutmode & 1) && i < p->cuts.n; i++) ((cut *)p->cuts.a[i])->added = 0;
+  while (mip && p->starts.n) { sol *s = p->starts.a[0]; vec_del(&p->starts, 0); expr_clear(&s->e); xb_free(s); }
+  return r;
 }
 
 int XPRBlpoptimize(prob *p, const char *alg) { return run(p, 0, alg); }
@@ -302,13 +349,13 @@ int XPRBsync(prob *p, int type)
 {
   if (!p) return xb_err(NULL, 1, 0, "invalid problem");
   if (type == 2) lp_drop(p);
-  else if (type == 1 || type == 3) { if (p->lp && (p->stat & S_SOL)) fetch(p, p->lp, 0); }
+  else if (type == 1 || type == 3) { if (p->lp && !p->qp && (p->stat & S_SOL)) fetch(p, p->lp, 0); }
   else return xb_err(p, 2, 0, "invalid synchronisation type %d", type);
   return 0;
 }
 
 /* A file name: the given one, or the problem's name with the extension. */
-static char *fname(prob *p, const char *name, const char *ext)
+char *fname(prob *p, const char *name, const char *ext)
 {
   const char *b = name && *name ? name : p->name, *slash = strrchr(b, '/');
   char *s = xb_alloc(strlen(b) + strlen(ext) + 1);
@@ -322,6 +369,7 @@ int XPRBloadmat(prob *p)
 {
   if (!p) return xb_err(NULL, 1, 0, "invalid problem");
   int sol = p->stat & S_SOL;
+  if (qobj(p)) return xb_err(p, 6, 0, "a quadratic objective can't be loaded into the solver");
   lp_drop(p);
   int cross = 0;
   if (!(p->lp = build(p, 1, 0, NULL, &cross))) return 1;
@@ -341,6 +389,7 @@ int XPRBexportprob(prob *p, int format, const char *name)
   if (format != 1 && format != 2) return xb_err(p, 2, 0, "invalid file format %d", format);
   for (int i = 0; i < p->vars.n; i++)
     if (((var *)p->vars.a[i])->type == T_PI) { xb_err(p, 6, 1, "partial integers are written as integers up to their limit"); break; }
+  if (qobj(p)) return xb_err(p, 6, 0, "a quadratic objective can't be written by the solver");
   int cross = 0;
   lprec *lp = build(p, 1, 0, NULL, &cross);
   if (!lp) return 1;
@@ -369,5 +418,121 @@ int XPRBwritedir(prob *p, const char *name)
     if (v->dir) fprintf(o, "\n");
   }
   fclose(o);
+  return 0;
+}
+
+/* ---- bases: the sizes and lp_solve's statuses of the rows and columns ---- */
+typedef struct { prob *p; int n; int b[]; } basis;
+
+void **XPRBsavebasis(prob *p)
+{
+  if (!p) { xb_err(NULL, 1, 0, "invalid problem"); return NULL; }
+  int n = p->lp && !p->qp ? 1 + get_Nrows(p->lp) + get_Ncolumns(p->lp) : 0;
+  basis *b = n ? xb_alloc(sizeof *b + n * sizeof *b->b) : NULL;
+  if (!b || !get_basis(p->lp, b->b, TRUE)) { xb_free(b); xb_err(p, 7, 0, "problem %s has no basis", p->name); return NULL; }
+  b->p = p; b->n = n;
+  return (void **)b;
+}
+
+/* The next solve of the basis's problem starts from it, if its rows and columns still fit. */
+int XPRBloadbasis(void **h)
+{
+  basis *b = (basis *)h;
+  if (!b) return xb_err(NULL, 1, 0, "invalid basis");
+  xb_free(b->p->bas);
+  b->p->bas = xb_alloc((b->n + 1) * sizeof *b->b);
+  b->p->bas[0] = b->n;
+  memcpy(b->p->bas + 1, b->b, b->n * sizeof *b->b);
+  return 0;
+}
+
+void XPRBdelbasis(void **h) { xb_free(h); }
+
+/* ---- the optimizer problem: the place of the problem's solver model, handed to callbacks ---- */
+void *XPRBgetXPRSprob(prob *p)
+{
+  if (!p) { xb_err(NULL, 1, 0, "invalid problem"); return NULL; }
+  return &p->lp;
+}
+
+int XPRBbegincb(prob *p, void *op)
+{
+  if (!p || op != (void *)&p->lp) return xb_err(p, 2, 0, "not the optimizer problem of this problem");
+  p->incb = 1;
+  return 0;
+}
+
+int XPRBendcb(prob *p)
+{
+  if (!p || !p->incb) return xb_err(p, 2, 0, "no callback was begun");
+  p->incb = 0;
+  return 0;
+}
+
+/* ---- IIS of the LP relaxation: a deletion filter over the rows, then the column bounds ---- */
+static lprec *feas_lp(prob *p, int *cross)
+{
+  lprec *lp = build(p, 0, 0, NULL, cross);
+  if (!lp) return NULL;
+  double *o = calloc(get_Ncolumns(lp) + 1, sizeof *o);
+  set_obj_fn(lp, o);
+  free(o);
+  set_presolve(lp, PRESOLVE_NONE, 0);
+  return lp;
+}
+
+static int infeas(lprec *lp) { return solve(lp) == INFEASIBLE; }
+
+int XPRBgetnumiis(prob *p)
+{
+  if (!p) return xb_err(NULL, 1, 0, "invalid problem"), 0;
+  int cross = 0;
+  lprec *lp = feas_lp(p, &cross);
+  int n = lp && (cross || infeas(lp));
+  if (lp) delete_lp(lp);
+  return n;
+}
+
+/* Relaxes a row (both its sides) or a bound; restores it if the rest becomes feasible. */
+static int needed(lprec *lp, int row, int col, int upper)
+{
+  double lo = row ? get_rh_lower(lp, row) : get_lowbo(lp, col), up = row ? get_rh_upper(lp, row) : get_upbo(lp, col);
+  if (row) set_rh_lower(lp, row, -1e30), set_rh_upper(lp, row, 1e30);
+  else if (upper) set_upbo(lp, col, 1e30);
+  else set_lowbo(lp, col, -1e30);
+  if (infeas(lp)) return 0;
+  if (row) set_rh_upper(lp, row, up), set_rh_lower(lp, row, lo);
+  else set_bounds(lp, col, lo, up);
+  return 1;
+}
+
+int XPRBgetmiiis(prob *p, void ***pv, int *nv, void ***pc, int *nc, void ***ps, int *ns, int num)
+{
+  *pv = *pc = *ps = NULL;
+  *nv = *nc = *ns = 0;
+  if (!p) return xb_err(NULL, 1, 0, "invalid problem");
+  int cross = 0;
+  lprec *lp = feas_lp(p, &cross);
+  if (!lp) return 1;
+  if (num != 1 || !(cross || infeas(lp))) { delete_lp(lp); return xb_err(p, 9, 1, "problem %s has no IIS number %d", p->name, num); }
+  vec vs = {0}, cs = {0};
+  for (int i = 0; i < p->vars.n; i++) {
+    var *v = p->vars.a[i];
+    if (cross && low(v, 0) > v->ub) { vec_push(&vs, v); break; }
+  }
+  for (int i = 0; !cross && i < p->ctrs.n; i++) {
+    ctr *c = p->ctrs.a[i];
+    int in = c->row >= 0 && needed(lp, c->row + 1, 0, 0);
+    if (c->row2 >= 0) in |= needed(lp, c->row2 + 1, 0, 0);
+    if (in) vec_push(&cs, c);
+  }
+  for (int i = 0; !cross && i < p->vars.n; i++) {
+    var *v = p->vars.a[i];
+    int in = get_lowbo(lp, v->col + 1) > -1e30 && needed(lp, 0, v->col + 1, 0);
+    if ((get_upbo(lp, v->col + 1) < 1e30 && needed(lp, 0, v->col + 1, 1)) || in) vec_push(&vs, v);
+  }
+  delete_lp(lp);
+  *pv = vs.a; *nv = vs.n;
+  *pc = cs.a; *nc = cs.n;
   return 0;
 }

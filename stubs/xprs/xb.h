@@ -1,6 +1,7 @@
 /* Shared declarations of the small working replacement for the native modelling layer "xprs"
  * (xprs.c: library, memory, messages, errors, problems, names; model.c: expressions, variables,
- * constraints, index sets; solve.c: solving through lp_solve, results, export). */
+ * constraints, index sets; objs.c: SOS, cuts, solutions, solution files; solve.c: solving through
+ * lp_solve, results, export, bases, IIS; qp.c: a quadratic objective solved through CLP). */
 #include <stddef.h>
 #include <stdint.h>
 #pragma GCC visibility push(hidden)     /* only the entry points are exported */
@@ -41,12 +42,16 @@ typedef struct ctr {
   double lo, hi, dual, rng[6];          /* lo/hi: bounds of a range constraint's terms */
 } ctr;
 typedef struct idxset { prob *p; char *name; vec el; dict d; } idxset;
+typedef struct sos { prob *p; char *name; expr e; int type, prio, dir; double dirval; } sos; /* e: v with its reference value */
+typedef struct cut { prob *p; expr e; int type, id, added; } cut;   /* added: a row of the next solve */
+typedef struct sol { prob *p; expr e; } sol;                        /* e: v with its value */
 
 struct prob {
   char *name; dict names;
-  vec vars, ctrs, idxs, soss, cuts, sols;   /* soss, cuts, sols: kept for the later parts */
+  vec vars, ctrs, idxs, soss, cuts, sols, starts;   /* starts: MIP starts of the next MIP solve */
   ctr *obj, *ownobj;
-  int sense, msglevel, colorder, idxdict, stat, lpstat, mipstat, seq[6];
+  int sense, msglevel, colorder, idxdict, stat, lpstat, mipstat, seq[6], cutmode, incb, qp;
+  int *bas;                                 /* a loaded basis: its size, then lp_solve's statuses */
   char realfmt[32];
   double objval;
   msgcb mcb; void *mdata; errcb ecb; void *edata; delvarcb dcb; void *ddata;
@@ -78,6 +83,7 @@ void xb_mod(prob *p);
 void expr_clear(expr *e);
 void expr_copy(expr *to, const expr *from);
 void expr_set(expr *e, var *v, var *w, double c, int add);
+void pair_set(expr *e, var *v, double c);
 double expr_eval(const expr *e, int withconst);
 double expr_const(const expr *e);
 int expr_degree(const expr *e);
@@ -87,6 +93,14 @@ void var_free(var *v);
 void idx_free(idxset *x);
 double ctr_rhs(const ctr *c);
 
+/* objs.c */
+void objs_free(prob *p);
+
 /* solve.c */
 void lp_drop(prob *p);
+void unsolve(prob *p);
+char *fname(prob *p, const char *name, const char *ext);
+
+/* qp.c */
+int qp_solve(prob *p, void *lp);
 #pragma GCC visibility pop

@@ -295,6 +295,7 @@ static void clear(prob *p, int calls)
   for (int i = 0; i < p->ctrs.n; i++) ctr_free(p->ctrs.a[i]);
   for (int i = 0; i < p->idxs.n; i++) idx_free(p->idxs.a[i]);
   if (p->ownobj) ctr_free(p->ownobj);
+  objs_free(p);
   xb_free(p->vars.a); xb_free(p->ctrs.a); xb_free(p->idxs.a);
   p->vars = p->ctrs = p->idxs = (vec){0};
   p->obj = p->ownobj = NULL;
