@@ -80,7 +80,7 @@ static int dotnet_initfrom(XPRMctx ctx, void *stream, int nbrec, const char **la
     void *cb = mm->cbbegin(ctx, types[i], adrs[i]);
     int r = d->cbinit(cb, ctx, labels[i], types[i], adrs[i]);
     nbread[i] = mm->cbend(ctx, cb);
-    if (r || nbread[i] < 0) {
+    if (r < 0 || nbread[i] < 0) {   /* 1: the callback goes on to the next record */
       mm->dispmsg(ctx, "dotnet: the values sent for an item could not be read.\n");
       return 1;
     }
@@ -95,7 +95,7 @@ static int dotnet_initto(XPRMctx ctx, void *stream, int nbrec, const char **labe
   for (int i = 0; i < nbrec; i++) {
     XPRMalltypes v, *obj = adrs[i];
     if (!byunion(types[i])) v.ref = adrs[i], obj = &v;
-    if (d->cbinit(NULL, ctx, labels[i], types[i], obj)) return 1;
+    if (d->cbinit(NULL, ctx, labels[i], types[i], obj) < 0) return 1;
   }
   return 0;
 }

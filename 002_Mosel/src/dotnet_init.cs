@@ -53,9 +53,10 @@ namespace Mosel
             catch (Exception e)
             {
                 // Reports any exception with the record label to show which record failed (the label
-                // stays "<unknown>" if decoding it failed); nothing may be thrown into native code.
+                // stays "<unknown>" if decoding it failed); nothing may be thrown into native code,
+                // so the failure is returned as -1.
                 DllImports.XPRMnifct_dispmsg(reference, String.Format("{0} in line '{1}'\n", e.Message, label));
-                return 1;
+                return -1;
             }
         }
 
@@ -107,7 +108,7 @@ namespace Mosel
             catch (Exception e)
             {
                 DllImports.XPRMnifct_dispmsg(reference, String.Format("{0} in line '{1}'\n", e.Message, label));
-                return 1;
+                return -1;
             }
         }
 

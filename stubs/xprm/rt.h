@@ -101,7 +101,7 @@ enum { S_INITFROM, S_INITTO, S_CTR, S_MAX, S_MIN, S_WRITE, S_WRITELN, S_EXIT };
 
 struct xr_model {
   xr_ctx ctx;
-  const char *name, *syscom, *usrcom, *srcname, *uname;
+  const char *name, *syscom, *usrcom, *srcname;
   int version, id, ntypes, nst, nuses;
   size_t size; time_t date;
   xr_ident *ids; xr_type *types; xr_stmt *st;

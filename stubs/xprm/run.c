@@ -101,7 +101,6 @@ EXP void *XPRMloadmodsec(const char *bname, const char *intname, const char *opt
     m->srcname = xr_str(f[0]);
     m->syscom = xr_str(f[1]);
     m->usrcom = xr_str(f[2]);
-    m->uname = xr_str(bname);
     m->id = ++lastid;
     m->size = len;
     m->date = time(NULL);
@@ -510,10 +509,7 @@ EXP int XPRMgetmodprop(void *model, int what, XPRMalltypes *v)
   case 3: v->string = m->syscom; break;
   case 4: v->string = m->usrcom; break;
   case 5: v->size = m->size; break;
-  case 6: v->integer = 1; break;
   case 7: v->size = (size_t)m->date; break;
-  case 13: v->integer = m->ntypes; break;
-  case 15: v->string = m->uname; break;
   default: return 1;
   }
   return 0;

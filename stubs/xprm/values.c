@@ -186,7 +186,7 @@ xr_arr *arr_new(int type, int dim, xr_set **sets)
   return a;
 }
 
-EXP int XPRMcmpindices(int nbdim, int *ind1, int *ind2)
+static int XPRMcmpindices(int nbdim, int *ind1, int *ind2)
 {
   for (int i = 0; i < nbdim; i++)
     if (ind1[i] != ind2[i]) return ind1[i] < ind2[i] ? -1 : 1;

@@ -44,7 +44,8 @@ namespace BCL.Tests
                 Assert.Equal(new object[] { 5 }, items);
                 Assert.Equal(1, p.XPRBreadline(Reader("12345 6\n"), 3, "{i} {i}", out items));
                 Assert.Equal(new object[] { 123 }, items);
-                Assert.ThrowsAny<System.Exception>(() => p.XPRBreadline(Reader("1\n"), 200, "{q}", out object[] bad));
+                var e = Assert.ThrowsAny<System.Exception>(() => p.XPRBreadline(Reader("1\n"), 200, "{q}", out object[] bad));
+                Assert.StartsWith("Unknown item {q}", e.Message);
             }
         }
     }

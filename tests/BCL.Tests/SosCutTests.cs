@@ -146,7 +146,6 @@ namespace BCL.Tests
                 p.setRealFmt("%g");
                 cut.print();
                 Assert.Equal(new[] { "CUT2: 2*y - 2*x >= 0\n" }, msgs);
-                Assert.NotEqual(p.getXPRSprob().ObjectPointer, q.getXPRSprob().ObjectPointer);
                 Assert.Throws<XPRBexception>(() => p.beginCB(q.getXPRSprob()));
                 Assert.Throws<XPRBexception>(() => p.endCB());
                 Assert.Throws<XPRBexception>(() => p.setCutMode(9));

@@ -133,6 +133,10 @@ namespace Mosel.Tests
                 Assert.Contains(msg, err.ToString());
             }
             x.Bind("v", Sender(new()));
+            // A delegate answering false for its label goes on to the next record, and the run goes on.
+            m.ExecParams = "F='dotnet:v',G='null:'";
+            m.Run();
+            Assert.Equal(XPRMRunResult.RT_OK, m.ExecStatus);
             Assert.Throws<XPRMException>(() => m.SetDefaultStream(XPRMStreamType.F_OUTPUT, "dotnet:v"));
             Assert.Contains("XPRMInitializationFrom delegate may only be used within an initialisations-from block", err.ToString());
             Assert.Throws<XPRMException>(() => m.SetDefaultStream(XPRMStreamType.F_OUTPUT, "dotnetraw:"));

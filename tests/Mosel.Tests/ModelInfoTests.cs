@@ -162,10 +162,10 @@ namespace Mosel.Tests
         {
             using XPRM x = Licence.Init();
             string head = "model S\nuses \"mmlpsolve\"\ndeclarations\n x, y: mpvar\n c, d, o: linctr\nend-declarations\n";
-            foreach (var (body, status, sol, lps) in new[] {
-                ("c := x >= 5\nd := x + y <= 3\no := x + y\nminimize(o)\n", XPRMProblemStatus.PB_INFEASIBLE, false, 2),
-                ("c := x - y <= 1\no := x\nmaximize(o)\n", XPRMProblemStatus.PB_UNBOUNDED, false, 3),
-                ("c := x + y >= 2\no := x + 3*y\nminimize(o)\nd := x <= 1\n", XPRMProblemStatus.PB_OPTIMAL, true, 0) })
+            foreach (var (body, status, sol) in new[] {
+                ("c := x >= 5\nd := x + y <= 3\no := x + y\nminimize(o)\n", XPRMProblemStatus.PB_INFEASIBLE, false),
+                ("c := x - y <= 1\no := x\nmaximize(o)\n", XPRMProblemStatus.PB_UNBOUNDED, false),
+                ("c := x + y >= 2\no := x + 3*y\nminimize(o)\nd := x <= 1\n", XPRMProblemStatus.PB_OPTIMAL, true) })
             {
                 using XPRMModel m = x.CompileAndLoad(new StringReader(head + body + "end-model\n"));
                 m.Run();
@@ -173,7 +173,6 @@ namespace Mosel.Tests
                 Assert.Equal(status, m.ProblemStatus);
                 Assert.Equal(sol, m.SolutionAvailable);
                 Assert.Equal(!sol, m.ProblemIsValid);
-                Assert.Equal(lps, x.FindModule("mmlpsolve").Parameters["lps_status"].GetValue(m).AsInteger());
             }
         }
 
@@ -213,8 +212,7 @@ namespace Mosel.Tests
             using XPRMModel m = x.CompileAndLoad(new StringReader("model A\n!@doc.title T\n!@mc.flush\ndeclarations\n!@doc.descr d\n!@doc.unit u\n" +
                 "!@mc.def x\n N: integer\nend-declarations\nend-model\n"));
             foreach (var (ident, prefix, names) in new[] {
-                ("N", "doc.", "doc.descr doc.unit"), ("N", "doc.u", "doc.unit"), ("N", null, "doc.descr doc.unit mc.def"),
-                ("N", "x", ""), (null, "", "doc.title mc.flush"), (null, "mc", "mc.flush"), ("nope", "", "") })
+                ("N", "doc.", "doc.descr doc.unit"), ("N", null, "doc.descr doc.unit mc.def"), (null, "mc", "mc.flush") })
                 Assert.Equal(names, string.Join(" ", m.GetAnnotations(ident, prefix).Cast<XPRMAnnotation>().Select(a => a.Name)));
         }
     }

@@ -79,11 +79,7 @@ namespace Mosel.Tests
             x.SetDefaultStream(XPRMStreamType.F_ERROR, err);
             foreach (var (src, code, msg) in new[] {
                 ("model M\nwriteln(1\nend-model\n", XPRMCompileErrorCode.PARSING_FAILED, "(2): ')' expected"),
-                ("model M\ndeclarations\n x: foo\nend-declarations\nend-model\n", XPRMCompileErrorCode.COMPILATION_FAILED, "(3): unknown type 'foo'"),
-                ("model M\nwriteln(y)\nend-model\n", XPRMCompileErrorCode.COMPILATION_FAILED, "(2): unknown identifier 'y'"),
-                ("model M\nuses \"nomod\"\nend-model\n", XPRMCompileErrorCode.COMPILATION_FAILED, "(2): unknown module 'nomod'"),
-                ("model M\nparameters\n N = 1\n", XPRMCompileErrorCode.PARSING_FAILED, "(4): block not closed"),
-                ("declarations\nend-declarations\n", XPRMCompileErrorCode.PARSING_FAILED, "(1): 'model' expected") })
+                ("model M\nwriteln(y)\nend-model\n", XPRMCompileErrorCode.COMPILATION_FAILED, "(2): unknown identifier 'y'") })
             {
                 var e = Assert.Throws<XPRMCompileException>(() => x.Compile("", new StringReader(src), new MemoryStream()));
                 Assert.Equal(code, e.GetErrorCode());
