@@ -43,7 +43,6 @@ public class XPRMProcedure : XPRMValue, XPRMIdentifier
       else
       {
         // Unknown; maybe a dynamically linked function
-        this.type = type;
         this.partyp = partyp;
         this.typename = null;
       }
