@@ -757,7 +757,6 @@ namespace Mosel
   , CloseIndices
   }
 
-
   public interface/*Named*/ XPRMNamed  
   {
     string Name { get; }

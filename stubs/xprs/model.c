@@ -242,14 +242,20 @@ int XPRBsetub(var *v, double x) { BAD(v, "variable", 1); v->ub = x; xb_mod(v->p)
 int XPRBsetlim(var *v, double x) { BAD(v, "variable", 1); v->lim = x; xb_mod(v->p); return 0; }
 int XPRBfixvar(var *v, double x) { BAD(v, "variable", 1); v->lb = v->ub = x; xb_mod(v->p); return 0; }
 
-/* Directives: a priority (XPRB_PR) or a branching direction (XPRB_UP, DN, PU, PD). */
+/* Directives of a variable or SOS: a priority (XPRB_PR) or a branching direction (XPRB_UP, DN,
+   PU, PD). */
+int xb_setdir(prob *p, int *prio, int *dir, double *dirval, int type, double x)
+{
+  if (type < 1 || type > 5) return xb_err(p, 2, 0, "invalid directive %d", type);
+  if (type == 1) *prio = (int)x; else *dir = type, *dirval = x;
+  xb_mod(p);
+  return 0;
+}
+
 int XPRBsetvardir(var *v, int type, double x)
 {
   BAD(v, "variable", 1);
-  if (type < 1 || type > 5) return xb_err(v->p, 2, 0, "invalid directive %d", type);
-  if (type == 1) v->prio = (int)x; else v->dir = type, v->dirval = x;
-  xb_mod(v->p);
-  return 0;
+  return xb_setdir(v->p, &v->prio, &v->dir, &v->dirval, type, x);
 }
 
 int XPRBcleardir(prob *p)

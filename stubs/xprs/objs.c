@@ -96,14 +96,10 @@ int XPRBdelsosel(sos *s, var *v)
   return n == s->e.n;
 }
 
-/* Directives: a priority (XPRB_PR) or a branching direction (XPRB_UP, DN, PU, PD). */
 int XPRBsetsosdir(sos *s, int type, double x)
 {
   BAD(s, "SOS", 1);
-  if (type < 1 || type > 5) return xb_err(s->p, 2, 0, "invalid directive %d", type);
-  if (type == 1) s->prio = (int)x; else s->dir = type, s->dirval = x;
-  xb_mod(s->p);
-  return 0;
+  return xb_setdir(s->p, &s->prio, &s->dir, &s->dirval, type, x);
 }
 
 int XPRBgetsostype(sos *s) { BAD(s, "SOS", -1); return s->type; }

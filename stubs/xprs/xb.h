@@ -78,6 +78,7 @@ int xb_err(prob *p, int num, int war, const char *fmt, ...);
 void xb_out(prob *p, int level, const char *s);
 char *xb_name(prob *p, int kind, const char *name, const char *prefix, void *obj);
 void xb_mod(prob *p);
+int xb_setdir(prob *p, int *prio, int *dir, double *dirval, int type, double x);
 
 /* model.c */
 void expr_clear(expr *e);
