@@ -621,9 +621,8 @@ namespace BCL
         }
         public static XPRBctr operator -(XPRBctr lhs, XPRBexpr rhs)
         {
-            // Subtraction appends the negated expression; rhs.neg() produces the value appended,
-            // and only that value reaches the native call.
-            lhs.add(rhs.neg());
+            // Subtraction appends a negated copy of the expression; rhs itself is left unchanged.
+            lhs.add(-rhs);
             return lhs;
         }
         public static XPRBctr operator +(XPRBctr lhs, XPRBvar v)

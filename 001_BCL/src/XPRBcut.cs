@@ -282,8 +282,8 @@ namespace BCL
         /// <include file='docs.xml' path='doc/members/member[@name="M:BCL.XPRBcut.op_Subtraction(BCL.XPRBcut,BCL.XPRBexpr)"]/*' />
         public static XPRBcut operator -(XPRBcut lhs, XPRBexpr l)
         {
-            // Appends the negation of l, so cut - e adds -e to the cut.
-            lhs.add(l.neg());
+            // Appends a negated copy of l, so cut - e adds -e to the cut and leaves e unchanged.
+            lhs.add(-l);
             return lhs;
         }
     }

@@ -145,6 +145,9 @@ namespace BCL.Tests
                 c2.addTerm(x);
                 c2.addTerm(-2.0);
                 c2.setType(BCLconstant.XPRB_L);
+                XPRBexpr e = new XPRBexpr(2 * z);
+                c2 = c2 - e;
+                Assert.Equal(new object[] { -2.0, "2*z" }, new object[] { c2.getCoefficient(z), e.ToString() });
                 Assert.Equal(new[] { 2.0, 0, 0, 2 }, new[] { c2.getRHS(), c3.getType(), c4.getType(), c5.getType() });
                 Assert.Equal(new[] { "c1", "c2", "R1", "R2", "R3", "c6" }, p.getCtrs().Select(c => c.getName()));
                 Assert.Equal(5, p.delCtr(c6));

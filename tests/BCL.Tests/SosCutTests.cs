@@ -116,6 +116,9 @@ namespace BCL.Tests
                 Assert.Equal(new[] { 3.0, 1 }, new[] { x.getSol(), y.getSol() }.Select(v => System.Math.Round(v, 6)));
                 Assert.Equal(1, p.delCut(cut));
                 Assert.False(cut.isValid());
+                XPRBexpr e = new XPRBexpr(2 * x);
+                other = other - e;
+                Assert.Equal("2*x", e.ToString());
             }
         }
 
