@@ -243,53 +243,49 @@ int arr_get(xr_arr *a, const int *ind, XPRMalltypes *v)
   return 0;
 }
 
-EXP int XPRMgetarrval(void *arr, int *ind, XPRMalltypes *val) { return arr_get(arr, ind, val); }
+/* An in-range tuple that a dynamic array does not hold reads as the type's default value. */
+EXP int XPRMgetarrval(void *arr, int *ind, XPRMalltypes *val)
+{
+  if (!arr_get(arr, ind, val)) return 0;
+  if (!arr_inbounds(arr, ind)) return 1;
+  if (XPRM_TYP(((xr_arr *)arr)->type) == XPRM_TYP_STRING) val->string = xr_str("");
+  return 0;
+}
 EXP int XPRMgetarrdim(void *arr) { return ((xr_arr *)arr)->dim; }
 EXP int XPRMgetarrtype(void *arr) { return ((xr_arr *)arr)->type; }
 EXP void XPRMgetarrsets(void *arr, void **sets) { memcpy(sets, ((xr_arr *)arr)->sets, ((xr_arr *)arr)->dim * sizeof *sets); }
 
-EXP int XPRMgetarrsize(void *arr)
+static int arr_tuples(xr_arr *a)
 {
-  xr_arr *a = arr;
   int n = 1;
-  if (a->type & XPRM_GRP_DYN) return a->n;
   for (int i = 0; i < a->dim; i++) n *= a->sets[i]->n;
   return n;
 }
 
+EXP int XPRMgetarrsize(void *arr)
+{
+  xr_arr *a = arr;
+  return a->type & XPRM_GRP_DYN ? a->n : arr_tuples(a);
+}
+
+/* The entry calls walk every index tuple, in index order, whether an entry is defined or not. */
 EXP int XPRMgetfirstarrentry(void *arr, int *ind)
 {
   xr_arr *a = arr;
-  if (a->type & XPRM_GRP_DYN) {
-    if (!a->n) return 1;
-    memcpy(ind, a->keys, a->dim * sizeof(int));
-    return 0;
-  }
   for (int i = 0; i < a->dim; i++) ind[i] = 1;
-  return XPRMgetarrsize(a) ? 0 : 1;
+  return arr_tuples(a) ? 0 : 1;
 }
 
 EXP int XPRMgetlastarrentry(void *arr, int *ind)
 {
   xr_arr *a = arr;
-  if (a->type & XPRM_GRP_DYN) {
-    if (!a->n) return 1;
-    memcpy(ind, a->keys + (a->n - 1) * a->dim, a->dim * sizeof(int));
-    return 0;
-  }
   for (int i = 0; i < a->dim; i++) ind[i] = a->sets[i]->n;
-  return XPRMgetarrsize(a) ? 0 : 1;
+  return arr_tuples(a) ? 0 : 1;
 }
 
 EXP int XPRMgetnextarrentry(void *arr, int *ind)
 {
   xr_arr *a = arr;
-  if (a->type & XPRM_GRP_DYN) {
-    int f, p = arr_pos(a, ind, &f) + f;
-    if (p >= a->n) return 1;
-    memcpy(ind, a->keys + p * a->dim, a->dim * sizeof(int));
-    return 0;
-  }
   for (int i = a->dim - 1; i >= 0; i--) {
     if (ind[i] < a->sets[i]->n) { ind[i]++; return 0; }
     ind[i] = 1;
@@ -298,8 +294,25 @@ EXP int XPRMgetnextarrentry(void *arr, int *ind)
   return 1;
 }
 
-EXP int XPRMgetfirstarrtruentry(void *arr, int *ind) { return XPRMgetfirstarrentry(arr, ind); }
-EXP int XPRMgetnextarrtruentry(void *arr, int *ind) { return XPRMgetnextarrentry(arr, ind); }
+/* The true-entry calls walk the defined entries: all of a dense array, the stored ones of a dynamic array. */
+EXP int XPRMgetfirstarrtruentry(void *arr, int *ind)
+{
+  xr_arr *a = arr;
+  if (!(a->type & XPRM_GRP_DYN)) return XPRMgetfirstarrentry(a, ind);
+  if (!a->n) return 1;
+  memcpy(ind, a->keys, a->dim * sizeof(int));
+  return 0;
+}
+
+EXP int XPRMgetnextarrtruentry(void *arr, int *ind)
+{
+  xr_arr *a = arr;
+  if (!(a->type & XPRM_GRP_DYN)) return XPRMgetnextarrentry(a, ind);
+  int f, p = arr_pos(a, ind, &f) + f;
+  if (p >= a->n) return 1;
+  memcpy(ind, a->keys + p * a->dim, a->dim * sizeof(int));
+  return 0;
+}
 
 static int ni_setarrval(XPRMctx ctx, void *arr, int *ind, XPRMalltypes *val)
 {
@@ -425,10 +438,10 @@ void xr_fmt(xr_model *m, xr_buf *b, int code, XPRMalltypes v, int data)
     xb_add(b, "]", 1);
   } else if (s == XPRM_STR_ARR) {
     xr_arr *a = v.ref;
-    int *ind = malloc(a->dim * sizeof(int)), more = !XPRMgetfirstarrentry(a, ind), first = 1;
+    int *ind = malloc(a->dim * sizeof(int)), more = !XPRMgetfirstarrtruentry(a, ind), first = 1;
     XPRMalltypes e;
     xb_add(b, "[", 1);
-    for (; more; more = !XPRMgetnextarrentry(a, ind), first = 0) {
+    for (; more; more = !XPRMgetnextarrtruentry(a, ind), first = 0) {
       if (!first) xb_add(b, data ? " " : ",", 1);
       if (data) {
         xb_add(b, "(", 1);
@@ -493,8 +506,8 @@ int xr_cbend(XPRMctx ctx, void *cb);
 const XPRMnitable xr_ni = {
   ni_getparam, ni_getsetsize, ni_getsettype, ni_getfirstsetndx, ni_getlastsetndx, ni_addelset,
   ni_getelsetval, ni_fnlset, XPRMgetarrval, ni_setarrval, XPRMgetarrsets, XPRMgetarrdim,
-  XPRMgetarrtype, XPRMgetarrsize, XPRMgetfirstarrentry, XPRMgetnextarrentry, XPRMgetfirstarrentry,
-  XPRMgetnextarrentry, XPRMcmpindices, ni_beginarrinit, ni_endarrinit, ni_gettypeprop, ni_regstring,
+  XPRMgetarrtype, XPRMgetarrsize, XPRMgetfirstarrentry, XPRMgetnextarrentry, XPRMgetfirstarrtruentry,
+  XPRMgetnextarrtruentry, XPRMcmpindices, ni_beginarrinit, ni_endarrinit, ni_gettypeprop, ni_regstring,
   ni_dispmsg, ni_setioerrmsg, ni_newref, ni_delref, XPRMgetlistsize, XPRMgetnextlistelt, ni_addellist,
   ni_getnextfield, ni_getfieldval, ni_setfieldval, ni_getdbgctx, xr_cbbegin, xr_cbend
 };

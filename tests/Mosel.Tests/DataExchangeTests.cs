@@ -177,17 +177,20 @@ namespace Mosel.Tests
                 " T: set of string\n M: list of integer\nend-declarations\ninitializations from \"dotnetraw:noindex\"\n N as \"d.Names\"\nend-initializations\n" +
                 "initializations from \"dotnetraw:\"\n [P, Q] as \"d.Rows(I, J, V, W)\" [T, M] as \"d.Mixed\"\nend-initializations\n" +
                 "initializations to \"dotnetraw:\"\n N as \"noindex, e.Names\" [P, Q] as \"e.Rows(I, J, V, W)\" [T, M] as \"e.Mixed\" P as \"e.Rows2(I, J, V)\"\n" +
-                "end-initializations\ninitializations to \"dotnetraw:all\"\n P as \"e.Rows2(I, J, V)\"\nend-initializations\nend-model\n"));
+                "end-initializations\ninitializations to \"dotnetraw:all\"\n P as \"f.Rows2(I, J, V)\" [P, Q] as \"f.Rows(I, J, V, W)\" P as \"e.Rows2(I, J, V)\"\nend-initializations\nend-model\n"));
             x.Bind("d", new Data { Names = new[] { "x", "y", "z" }, Mixed = new object[] { new[] { "s", "t" }, new List<int> { 4, 5 } },
                 Rows = new[] { new Row { I = "b", J = 2, V = 2.5, W = 0.25 }, new Row { I = "a", J = 1, V = 1.5, W = 0.5 } } });
             var e = new Data { Names = new string[3], Rows = Rows(2), Rows2 = Rows(2), Mixed = new object[] { new string[2], new int[2] } };
             x.Bind("e", e);
+            var f = new Data { Rows = Rows(4), Rows2 = Rows(4) };
+            x.Bind("f", f);
             m.Run();
             Assert.Equal("K={1,2,3} N=[(1)=x, (2)=y, (3)=z] S={b,a} J={2,1} P=[(b,2)=2.5, (a,1)=1.5] Q=[(b,2)=0.25, (a,1)=0.5] T={s,t} M=[4,5]",
                 Val(m, "K", "N", "S", "J", "P", "Q", "T", "M"));
             Assert.Equal("x,y,z a/1/1.5/0.5 b/2/2.5/0.25 s,t 4,5 b/2/2.5/0 a/1/1.5/0", string.Join(" ", string.Join(",", e.Names), Show(e.Rows.OrderBy(r => r.I)),
                 string.Join(",", (string[])e.Mixed[0]), string.Join(",", (int[])e.Mixed[1]), Show(e.Rows2)));
-            // With "all" every index tuple of the sets needs a place: 2 x 2.
+            // With "all" every index tuple of the sets has a row, undefined entries with the default value; e has room for 2 of the 4.
+            Assert.Equal("b/2/2.5/0 b/1/0/0 a/2/0/0 a/1/1.5/0 a/1/1.5/0.5 a/2/0/0 b/1/0/0 b/2/2.5/0.25", Show(f.Rows2.Concat(f.Rows.OrderBy(r => r.I + r.J))));
             Assert.Equal(XPRMRunResult.RT_IOERR, m.ExecStatus);
             Assert.Contains("require at least capacity 4", err.ToString());
         }

@@ -211,6 +211,8 @@ namespace Mosel.Tests
             Assert.Equal(2, D.Dim);
             Assert.Equal(2, D.Size);
             Assert.Equal(new[] { "1,1", "2,2" }, D.TEIndices.Cast<int[]>().Select(t => string.Join(",", t)));
+            Assert.Equal(new[] { "1,1", "1,2", "2,1", "2,2" }, D.Indices.Cast<int[]>().Select(t => string.Join(",", t)));
+            Assert.Equal(0, D.GetValueAsInteger("a", 2));
             Assert.Equal(20, D.GetValueAsInteger("b", 2));
             Assert.Equal("(b,2)", D.IndexToString(new[] { 2, 2 }));
             Assert.Equal("L=[3,1,2]", m.FindIdentifier("L").ToString());
