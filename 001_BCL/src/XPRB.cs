@@ -48,25 +48,30 @@ namespace BCL
 
 #region Memory pressure management
         private static long nativeMemoryPressure = 0;
+        private static readonly object nativeMemoryLock = new object();
 
         /// <summary>
-        /// Called from native code with a byte delta. The running total and the GC pressure must
-        /// rise and fall together.
+        /// Called from native code with a byte delta, possibly from several threads at once. The
+        /// running total and the GC pressure must rise and fall together, under one lock.
         /// </summary>
         internal static void onNativeMemoryPressureIncrease(IntPtr nBytes) {
             long increaseBytes = nBytes.ToInt64();
-            nativeMemoryPressure += increaseBytes;
-            GC.AddMemoryPressure(increaseBytes);
+            lock (nativeMemoryLock) {
+                nativeMemoryPressure += increaseBytes;
+                GC.AddMemoryPressure(increaseBytes);
+            }
         }
 
         internal static void onNativeMemoryPressureDecrease(IntPtr nBytes) {
             long decreaseBytes = nBytes.ToInt64();
             // The total never goes below zero, so the GC is never asked to remove more pressure
             // than was added.
-            if (decreaseBytes > nativeMemoryPressure)
-                throw new Exception("Memory delta greater than memory pressure");
-            nativeMemoryPressure -= decreaseBytes;
-            GC.RemoveMemoryPressure(decreaseBytes);
+            lock (nativeMemoryLock) {
+                if (decreaseBytes > nativeMemoryPressure)
+                    throw new Exception("Memory delta greater than memory pressure");
+                nativeMemoryPressure -= decreaseBytes;
+                GC.RemoveMemoryPressure(decreaseBytes);
+            }
         }
 #endregion
 

@@ -175,6 +175,7 @@ namespace BCL {
 	
 	public XPRBexpr add(XPRBexpr l) {
 	    DllImports.xbaddexpr(expr, l.expr);
+	    GC.KeepAlive(l);
 	    GC.KeepAlive(this);
 	    return this;
 	}

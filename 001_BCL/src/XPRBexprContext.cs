@@ -46,6 +46,10 @@ namespace BCL {
             
             // isAlive is cleared before draining, so Add ignores registrations during the drain.
             isAlive = false;
+            // From the finalizer the expressions are left to their own finalizers, since other
+            // code may still use them.
+            if (!disposing)
+                return;
             while(expressionRefs.Any()) {
                 var reference = expressionRefs.First();
                 expressionRefs.Remove(reference);

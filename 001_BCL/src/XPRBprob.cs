@@ -44,15 +44,17 @@ namespace BCL
 
         /// <summary>
         /// This runs both from Dispose (disposing true) and from the finalizer (disposing false).
-        /// Only the disposing path touches the managed Hashtables, because during finalization they
-        /// may already have been collected. The native handle is released on both paths.
+        /// The GCHandles of the callback data are freed on both paths; only the disposing path
+        /// clears the managed Hashtables. The native handle is released on both paths.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            foreach (GCHandle handle in InternalDelegates.Values)
+                handle.Free();
             if (disposing)
             {
-                // Clearing these drops the strong references to the dispatcher delegates. Any
-                // GCHandles stored as values are not freed here.
+                // Clearing these drops the strong references to the dispatcher delegates, whose
+                // GCHandles were freed just above.
                 InternalDelegates.Clear();
                 MessageCallbackHash.Clear();
             }
@@ -164,9 +166,9 @@ namespace BCL
         public virtual void RemoveMessageCallback(XPRBMessageCallback cb)
         {
             // Removing a callback that was never added is a no-op on a Hashtable. If the table was
-            // already empty, though, the block below still runs.
+            // already empty, the native hook is already detached and the block below is skipped.
             MessageCallbackHash.Remove(cb);
-            if (MessageCallbackHash.Count == 0)
+            if (MessageCallbackHash.Count == 0 && InternalDelegates.Contains(new DllImports.MessageDllDelegate(MessageCallbackDispatcher)))
             {
                 // The native hook is detached before the handle is freed, so native code cannot
                 // call back into a delegate whose state is being torn down.
@@ -254,7 +256,7 @@ namespace BCL
             // Removal uses delegate equality, so any delegate with the same target and method
             // removes the entry.
             ErrorCallbackHash.Remove(cb);
-            if (ErrorCallbackHash.Count == 0)
+            if (ErrorCallbackHash.Count == 0 && InternalDelegates.Contains(new DllImports.ErrorDllDelegate(ErrorCallbackDispatcher)))
             {
                 // Detach natively first, then free the pinned data handle and drop the delegate
                 // reference.
@@ -314,7 +316,7 @@ namespace BCL
             // When the last entry goes, the block below unregisters natively and releases the
             // pinned handle.
             DelVarCallbackHash.Remove(cb);
-            if (DelVarCallbackHash.Count == 0)
+            if (DelVarCallbackHash.Count == 0 && InternalDelegates.Contains(new DllImports.DelVarDllDelegate(DelVarCallbackDispatcher)))
             {
                 // The hook is cleared before the GCHandle is freed.
                 DllImports.xbdefcbdelvar_prob(prob_ref, null, IntPtr.Zero);
@@ -514,8 +516,11 @@ namespace BCL
         /// @class XPRBprob
         /// @function setColOrder
         public int setColOrder(int num) {
-            // Unlike its neighbours, this call has no KeepAlive guard around it.
-            return DllImports.xbsetcolorder_prob(prob_ref, num);
+            try {
+                return DllImports.xbsetcolorder_prob(prob_ref, num);
+            } finally {
+                GC.KeepAlive(this);
+            }
         }
 
         /// <summary>
@@ -1019,14 +1024,16 @@ namespace BCL
         ///
         public int setObj(double d)
         {
+            // A temporary constant expression is built. Only its handle crosses to native code, so
+            // it is kept alive below until the call returns.
+            XPRBexpr q = new XPRBexpr(d);
             try
             {
-                // A temporary constant expression is built. Only its handle crosses to native
-                // code.
-                return DllImports.xbsetobjexpr(prob_ref, new XPRBexpr(d).expr);
+                return DllImports.xbsetobjexpr(prob_ref, q.expr);
             }
             finally
             {
+                GC.KeepAlive(q);
                 GC.KeepAlive(this);
             }
         }
@@ -1484,8 +1491,8 @@ namespace BCL
         public int exportProb()
         {
             try{
-                // Format 1 with a null filename, so the native library picks the file name.
-                return DllImports.xbexportprob_prob(prob_ref, 1, null);
+                // The MPS format with a null filename, so the native library picks the file name.
+                return DllImports.xbexportprob_prob(prob_ref, BCLconstant.XPRB_MPS, null);
             }
             finally{
                 GC.KeepAlive(this);

@@ -45,9 +45,9 @@ namespace BCL
         double val;
         int doesExist = DllImports.xbgetsolvar(sol_ref, var.getCRef(), out val);
         GC.KeepAlive(prob);
-        // A NaN value maps to null, so a variable with no value in this solution reads as null
-        // rather than a number. The returned status in doesExist is not checked.
-        if(Double.IsNaN(val))
+        // A nonzero status or a NaN value maps to null, so a variable with no value in this
+        // solution reads as null rather than a number.
+        if(doesExist != 0 || Double.IsNaN(val))
             return null;
         return val;
     }

@@ -21,6 +21,7 @@ namespace BCL.Tests
                 Assert.Equal(5, p.printF("hello"));
                 Assert.Equal(-1, p.printF(null));
                 p.RemoveMessageCallback(mcb);
+                p.RemoveMessageCallback(mcb);
                 p.printF("after removal\n");
                 Assert.Equal(new[] { "hello" }, msgs);
 
@@ -32,6 +33,7 @@ namespace BCL.Tests
                 Assert.Equal("invalid sense 7", ex.Message);
                 Assert.Equal(new[] { "2/1:invalid sense 7", "2/1:invalid sense 7" }, errs);
                 p.RemoveErrorCallback(ecb);
+                p.RemoveErrorCallback(ecb);
                 Assert.Equal("invalid variable", Assert.Throws<XPRBexception>(() => p.getVarByName("none").getName()).Message);
                 Assert.Equal(BCLconstant.XPRB_MINIM, p.getSense());
 
@@ -40,6 +42,7 @@ namespace BCL.Tests
                 p.newVar("b");
                 p.reset();
                 Assert.Equal(new[] { "a", "b" }, dels);
+                p.RemoveDelVarCallback(dcb);
                 p.RemoveDelVarCallback(dcb);
                 p.newVar("c");
                 p.reset();

@@ -125,8 +125,10 @@ namespace BCL.Tests
                 p.setName(Path.Combine(dir, "m"));
                 y.setType(BCLconstant.XPRB_UI);
                 Assert.Equal(0, p.exportProb(BCLconstant.XPRB_LP, Path.Combine(dir, "m")));
-                Assert.Equal(0, p.exportProb(BCLconstant.XPRB_MPS, Path.Combine(dir, "m.mps")));
+                Assert.Equal(0, p.exportProb());
+                Assert.Equal(0, p.exportProb(BCLconstant.XPRB_MPS, Path.Combine(dir, "e.mps")));
                 string lp = File.ReadAllText(Path.Combine(dir, "m.lp")), mps = File.ReadAllText(Path.Combine(dir, "m.mps"));
+                Assert.Equal(mps, File.ReadAllText(Path.Combine(dir, "e.mps")));
                 Assert.Contains("max: +3 x +2 y;", lp);
                 Assert.Contains("c2: +x +3 y <= 6;", lp);
                 Assert.Contains("int y;", lp);
