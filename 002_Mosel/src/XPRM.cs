@@ -259,6 +259,7 @@ namespace Mosel
 
       if(m==null || !m.IsLoaded)
       { 
+        if(h.IsAllocated) h.Free();
         models.Remove(modref); 
         m = null;
       }
@@ -280,7 +281,10 @@ namespace Mosel
       if(h.IsAllocated) m = (XPRMModel)h.Target;
 
       if(m==null || m==model) 
+      {
+        if(h.IsAllocated) h.Free();
         models.Remove(model.Reference);
+      }
       else if(m!=null && model.Reference!=DllImports.NULL)
         throw new XPRMException("ERROR: Model reference {0} associated with a different model object - please contact MIROMEX Support",model.Reference);
     }
@@ -572,7 +576,8 @@ namespace Mosel
     public void DestroyIOCallback(string cbstr) 
     {
       // Returns straight after Remove, so the list is never enumerated after it has been changed.
-      // Unknown names are ignored.
+      // Unknown names are ignored. The lock keeps other threads from adding during the walk.
+      lock(ioCallbacks.SyncRoot)
       foreach(XPRMIOCallback cb in ioCallbacks)
       {
         if(cb.GetCB().Equals(cbstr)) 

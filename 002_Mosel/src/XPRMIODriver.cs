@@ -146,10 +146,9 @@ namespace Mosel
             var asInitializationTo = bound as XPRMInitializationTo;
             if (result == null && asInitializationTo != null)
                 result = IODrv_DotNetInitToCB.open(mmdotnet, asInitializationTo, ctx, ref mode, fname);
-            // A null bound object causes a NullReferenceException here from bound.GetType()
-            // instead of this message.
+            // A null bound object is reported as of type 'null'.
             if (result == null)
-                throw new XPRMException(string.Format("object '{0}' is of type '{1}'; dotnet I/O driver can only accept objects of type: TextReader, TextWriter, Stream, XPRMInitializationFrom, XPRMInitializationTo", fname, bound.GetType().Name));
+                throw new XPRMException(string.Format("object '{0}' is of type '{1}'; dotnet I/O driver can only accept objects of type: TextReader, TextWriter, Stream, XPRMInitializationFrom, XPRMInitializationTo", fname, bound == null ? "null" : bound.GetType().Name));
             // The driver is registered under its native pointer so that later native calls can
             // find it; reading Pointer is what allocates that pointer.
             IODrv.CurrentIODrivers[result.Pointer] = result;

@@ -60,10 +60,10 @@ namespace Mosel
         public void Update()
         {
             DllImports.XPRMmemblk mb = (DllImports.XPRMmemblk)Marshal.PtrToStructure(memblkptr, typeof(DllImports.XPRMmemblk));
-            // Copies mb.size bytes, the current native size; if Value was replaced by a shorter
-            // array, Marshal.Copy will throw.
+            // Copies at most mb.size bytes, the current native size, and no more than the snapshot
+            // holds when the block has grown since the last Refresh.
             if (val.Length != 0)
-                Marshal.Copy(val, 0, mb.blkptr, (int)mb.size);
+                Marshal.Copy(val, 0, mb.blkptr, Math.Min(val.Length, (int)mb.size));
             GC.KeepAlive(Model);
         }
 

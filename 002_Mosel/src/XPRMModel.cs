@@ -331,6 +331,8 @@ namespace Mosel {
         /// <include file="documentation.xml" path="XPRM/Disposal/method[@name='Dispose']/*" />
         public void Dispose() {
             Dispose(true);
+            // The finalizer, which frees the weak handle, no longer runs.
+            if (gch.IsAllocated) gch.Free();
             System.GC.SuppressFinalize(this); 
         }
 

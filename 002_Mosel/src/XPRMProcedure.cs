@@ -43,6 +43,7 @@ public class XPRMProcedure : XPRMValue, XPRMIdentifier
       else
       {
         // Unknown; maybe a dynamically linked function
+        this.type = type;
         this.partyp = partyp;
         this.typename = null;
       }

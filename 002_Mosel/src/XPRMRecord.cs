@@ -49,10 +49,12 @@ public class XPRMRecord : XPRMValue, XPRMTyped
     if (IsInitialised)
     {
       string res = "{";
+      bool first = true;
       foreach (XPRMRecordField field in Fields)
       {
         // A comma goes before every field but the first, for example {1,2.5,abc}.
-        if (res.Length > 1) res += ",";
+        if (!first) res += ",";
+        first = false;
         res += GetValue(field).ToString();
       }
       res += "}";

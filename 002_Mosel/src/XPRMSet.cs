@@ -432,7 +432,11 @@ namespace Mosel
 					setter(ref dummy);
 					// The model reference is passed as well as the set, because element lookup
 					// needs the model context.
-					return DllImports.XPRMgetelsetndx(setObj.Model.Reference,setObj.setref,ref dummy);
+					int ndx=DllImports.XPRMgetelsetndx(setObj.Model.Reference,setObj.setref,ref dummy);
+					// A negative index means the value is not an element of the set.
+					if (ndx<0)
+						throw new XPRMException("Value not found in the set");
+					return ndx;
 				}
 				finally
 				{

@@ -226,19 +226,22 @@ namespace Mosel
             int[] arrayIndices = new int[arrayInfo.ArrayDimensions];
             int i2 = 0;
             // 'all' walks every index combination; otherwise only the entries the array actually
-            // holds are visited.
+            // holds are visited. A non-zero result from the first-entry call means an empty array,
+            // and nothing is copied.
             if ((flags.all ?
                 DllImports.XPRMnifct_getfirstarrentry(moselObj.array, arrayIndices) :
                 DllImports.XPRMnifct_getfirstarrtruentry(moselObj.array, arrayIndices)) != 0)
-                throw new XPRMException("Unexpected failure returned by XPRMnifct_getfirstarrentry/XPRMnifct_getfirstarrtruentry");
+                return;
             // The loop runs at least once, so the first entry found above is always copied.
             do
             {
+                // A record slot that is empty gets a new record; a struct is a copy, so it is
+                // stored back once its fields are written.
+                object dnElem = vaElemValue != null ? null : dnArray.GetValue(i2) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
                 // Index values are copied only without 'noindex'; with it, the slot position alone
                 // stands for the index.
                 if (!flags.noindex)
                 {
-                    object dnElem = dnArray.GetValue(i2);
                     for (int idx = 0; idx < arrayInfo.ArrayDimensions; ++idx)
                     {
                         // Turns each index position back into its set value before writing it into
@@ -259,8 +262,8 @@ namespace Mosel
                 }
                 else
                 {
-                    elemInitializer.InitTo(ctx, ref mvElemRef, dnArray.GetValue(i2), dnElemAccessor);
-
+                    elemInitializer.InitTo(ctx, ref mvElemRef, dnElem, dnElemAccessor);
+                    dnArray.SetValue(dnElem, i2);
                 }
 
                 ++i2;

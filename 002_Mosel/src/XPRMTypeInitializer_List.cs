@@ -174,7 +174,10 @@ namespace Mosel
                 }
                 else
                 {
-                    initializer.InitTo(ctx, ref mvElem, dnArray.GetValue(i), dnElements);
+                    // An empty slot gets a new record; a struct is a copy, so it is stored back.
+                    object dnElem = dnArray.GetValue(i) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+                    initializer.InitTo(ctx, ref mvElem, dnElem, dnElements);
+                    dnArray.SetValue(dnElem, i);
                 }
                 ++i;
             }

@@ -273,7 +273,8 @@ namespace Mosel
                 int[] indexEntry = (int[])entry.Key;
                 bool[] hasElemFlags = (bool[])entry.Value;
 
-                object elemStruct = dnArray.GetValue(dnStructNum);
+                // An empty slot gets a new record; a struct is a copy, so it is stored back below.
+                object elemStruct = dnArray.GetValue(dnStructNum) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
 
                 for (int j = 0; j < moselIndexSets.Length; ++j)
                 {
@@ -292,6 +293,7 @@ namespace Mosel
                     moselArrays[j].ArrayElemInitializer.InitTo(ctx, ref mvElemRef, elemStruct, (ValueAccessor)dnIndexAccessors[moselIndexSets.Length + j]);
                 }
 
+                dnArray.SetValue(elemStruct, dnStructNum);
                 ++dnStructNum;
             }
         }

@@ -155,7 +155,10 @@ namespace Mosel
                 }
                 else
                 {
-                    setElemInitializer.InitTo(ctx, ref mvElem, dnArray.GetValue(i), dnElements);
+                    // An empty slot gets a new record; a struct is a copy, so it is stored back.
+                    object dnElem = dnArray.GetValue(i) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+                    setElemInitializer.InitTo(ctx, ref mvElem, dnElem, dnElements);
+                    dnArray.SetValue(dnElem, i);
                 }
                 ++i;
             }

@@ -79,7 +79,10 @@ namespace Mosel
         public static unsafe string[] fromUtf8(byte*[] ptrs)
         {
             // Each element is converted to IntPtr and then decoded as a null-terminated string.
-            return ptrs.Cast<IntPtr>().Select(p => fromUtf8(p)).ToArray();
+            string[] r=new string[ptrs.Length];
+            for (int i=0; i<ptrs.Length; i++)
+                r[i]=fromUtf8((IntPtr)ptrs[i]);
+            return r;
         }
         public static byte[][] toUtf8(string[] ss)
         {

@@ -11,16 +11,18 @@ namespace Mosel.Tests
     public class DataExchangeTests
     {
         public class Row { public string I; public int J; public double V; public double W { get; set; } }
+        public struct Cell { public string I; public int J; public double V, W; }
         public class Src { public XPRMInitializationFrom From { get; set; } }
         public class Data
         {
             public int N; public double R; public string S; public bool B;
             public string[] Names; public IEnumerable<double> Vals; public Dictionary<string, double> Dict;
-            public Row[] Rows, Rows2; public Row Rec; public object[] Mixed;
+            public Row[] Rows, Rows2; public Row Rec; public object[] Mixed; public Cell[] Cells, Cells2;
         }
 
         static Row[] Rows(int n) => Enumerable.Range(0, n).Select(i => new Row()).ToArray();
         static string Show(IEnumerable<Row> rows) => string.Join(" ", rows.Select(r => $"{r.I}/{r.J}/{r.V}/{r.W}"));
+        static string Show(IEnumerable<Cell> cells) => Show(cells.Select(c => new Row { I = c.I, J = c.J, V = c.V, W = c.W }));
         static string Val(XPRMModel m, params string[] names) => string.Join(" ", names.Select(n => m.FindIdentifier(n).ToString()));
 
         // Sends values in the "[ (index) value ... ]" form; "*[]()" stand for the control values.
@@ -65,16 +67,17 @@ namespace Mosel.Tests
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader(
-                "model M8\ndeclarations\n n: integer\n S: set of string\n A: array(S) of real\n R: record f: integer; g: string end-record\nend-declarations\n" +
+                "model M8\ndeclarations\n n: integer\n S: set of string\n A: array(S) of real\n R: record f: integer; g: string end-record\n Z: dynamic array(S) of real\nend-declarations\n" +
                 "initializations from \"dotnetraw:\"\n n as \"d.N\" S as \"d.Names\" A as \"d.Dict(Key, Value)\" R as \"d.Rec(J, I)\"\nend-initializations\n" +
-                "initializations to \"dotnetraw:\"\n n as \"e.N\" S as \"e.Names\" A as \"e.Rows(I, V)\" R as \"e.Rec(J, I)\"\nend-initializations\nend-model\n"));
+                "initializations to \"dotnetraw:\"\n n as \"e.N\" S as \"e.Names\" A as \"e.Rows(I, V)\" R as \"e.Rec(J, I)\" A as \"e.Cells(I, V)\" Z as \"e.Rows2(I, V)\"\nend-initializations\nend-model\n"));
             x.Bind("d", new Data { N = 4, Names = new[] { "a" }, Dict = new() { ["b"] = 2.5 }, Rec = new Row { I = "r", J = 7 } });
-            var e = new Data { Names = new string[3], Rows = Rows(2), Rec = new Row() };
+            // Empty record slots are filled with new records, struct records are stored back, an empty array copies nothing.
+            var e = new Data { Names = new string[3], Rows = new Row[2], Rec = new Row(), Cells = new Cell[2], Rows2 = new Row[0] };
             m.Bind("e", e);
             m.Run();
             Assert.Equal(XPRMRunResult.RT_OK, m.ExecStatus);
             Assert.Equal("n=4 S={a,b} A=[(a)=0, (b)=2.5] R={7,r}", Val(m, "n", "S", "A", "R"));
-            Assert.Equal("4 a,b, a/0/0/0 b/0/2.5/0 r/7", $"{e.N} {string.Join(",", e.Names)} {Show(e.Rows)} {e.Rec.I}/{e.Rec.J}");
+            Assert.Equal("4 a,b, a/0/0/0 b/0/2.5/0 r/7 a/0/0/0 b/0/2.5/0", $"{e.N} {string.Join(",", e.Names)} {Show(e.Rows)} {e.Rec.I}/{e.Rec.J} {Show(e.Cells)}");
         }
 
         [Fact]
@@ -152,10 +155,11 @@ namespace Mosel.Tests
                 " D: dynamic array(S, J) of real\n E: array(S, J) of real\nend-declarations\ninitializations from \"dotnetraw:\"\n" +
                 " r as \"d.R\" s as \"d.S\" b as \"d.B\" L as \"d.Vals\" D as \"d.Rows(I, J, W)\" E as \"d.Rows(I, J, V)\"\nend-initializations\n" +
                 "initializations to \"dotnetraw:\"\n r as \"e.R\" s as \"e.S\" b as \"e.B\" L as \"e.Vals\" D as \"e.Rows(I, J, W)\" E as \"e.Rows2(I, J, V)\"\n" +
+                " S as \"e.Cells(I)\" L as \"e.Cells2(V)\"\n" +
                 "end-initializations\nend-model\n"));
             x.Bind("d", new Data { R = 0.5, S = "é", B = true, Vals = new List<double> { 3, 1 },
                 Rows = new[] { new Row { I = "a", J = 1, V = 1.5, W = 0.5 }, new Row { I = "b", J = 2, V = 2.5, W = 0.25 } } });
-            var e = new Data { Vals = new double[3], Rows = Rows(2), Rows2 = Rows(4) };
+            var e = new Data { Vals = new double[3], Rows = Rows(2), Rows2 = Rows(4), Cells = new Cell[2], Cells2 = new Cell[2] };
             x.Bind("e", e);
             m.Run();
             Assert.Equal(XPRMRunResult.RT_OK, m.ExecStatus);
@@ -164,6 +168,7 @@ namespace Mosel.Tests
             // The sparse array gives its entries, the dense one every index tuple.
             Assert.Equal("0.5 é True 3,1,0 a/1/0/0.5 b/2/0/0.25 a/1/1.5/0 a/2/0/0 b/1/0/0 b/2/2.5/0",
                 $"{e.R} {e.S} {e.B} {string.Join(",", e.Vals)} {Show(e.Rows)} {Show(e.Rows2)}");
+            Assert.Equal("a/0/3/0 b/0/1/0", Show(e.Cells.Zip(e.Cells2, (c, l) => new Cell { I = c.I, V = l.V })));
         }
 
         [Fact]
@@ -176,11 +181,11 @@ namespace Mosel.Tests
                 "model P\ndeclarations\n K: set of integer\n N: array(K) of string\n S: set of string\n J: set of integer\n P, Q: dynamic array(S, J) of real\n" +
                 " T: set of string\n M: list of integer\nend-declarations\ninitializations from \"dotnetraw:noindex\"\n N as \"d.Names\"\nend-initializations\n" +
                 "initializations from \"dotnetraw:\"\n [P, Q] as \"d.Rows(I, J, V, W)\" [T, M] as \"d.Mixed\"\nend-initializations\n" +
-                "initializations to \"dotnetraw:\"\n N as \"noindex, e.Names\" [P, Q] as \"e.Rows(I, J, V, W)\" [T, M] as \"e.Mixed\" P as \"e.Rows2(I, J, V)\"\n" +
+                "initializations to \"dotnetraw:\"\n N as \"noindex, e.Names\" [P, Q] as \"e.Rows(I, J, V, W)\" [T, M] as \"e.Mixed\" P as \"e.Rows2(I, J, V)\" [P, Q] as \"e.Cells(I, J, V, W)\"\n" +
                 "end-initializations\ninitializations to \"dotnetraw:all\"\n P as \"f.Rows2(I, J, V)\" [P, Q] as \"f.Rows(I, J, V, W)\" P as \"e.Rows2(I, J, V)\"\nend-initializations\nend-model\n"));
             x.Bind("d", new Data { Names = new[] { "x", "y", "z" }, Mixed = new object[] { new[] { "s", "t" }, new List<int> { 4, 5 } },
                 Rows = new[] { new Row { I = "b", J = 2, V = 2.5, W = 0.25 }, new Row { I = "a", J = 1, V = 1.5, W = 0.5 } } });
-            var e = new Data { Names = new string[3], Rows = Rows(2), Rows2 = Rows(2), Mixed = new object[] { new string[2], new int[2] } };
+            var e = new Data { Names = new string[3], Rows = new Row[2], Rows2 = Rows(2), Mixed = new object[] { new string[2], new int[2] }, Cells = new Cell[2] };
             x.Bind("e", e);
             var f = new Data { Rows = Rows(4), Rows2 = Rows(4) };
             x.Bind("f", f);
@@ -189,6 +194,7 @@ namespace Mosel.Tests
                 Val(m, "K", "N", "S", "J", "P", "Q", "T", "M"));
             Assert.Equal("x,y,z a/1/1.5/0.5 b/2/2.5/0.25 s,t 4,5 b/2/2.5/0 a/1/1.5/0", string.Join(" ", string.Join(",", e.Names), Show(e.Rows.OrderBy(r => r.I)),
                 string.Join(",", (string[])e.Mixed[0]), string.Join(",", (int[])e.Mixed[1]), Show(e.Rows2)));
+            Assert.Equal("a/1/1.5/0.5 b/2/2.5/0.25", Show(e.Cells.OrderBy(c => c.I)));
             // With "all" every index tuple of the sets has a row, undefined entries with the default value; e has room for 2 of the 4.
             Assert.Equal("b/2/2.5/0 b/1/0/0 a/2/0/0 a/1/1.5/0 a/1/1.5/0.5 a/2/0/0 b/1/0/0 b/2/2.5/0.25", Show(f.Rows2.Concat(f.Rows.OrderBy(r => r.I + r.J))));
             Assert.Equal(XPRMRunResult.RT_IOERR, m.ExecStatus);

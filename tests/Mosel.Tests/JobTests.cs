@@ -201,6 +201,7 @@ namespace Mosel.Tests
             var I = (XPRMSet)m.FindIdentifier("I");
             Assert.Equal(new[] { "a", "b" }, I.GetValuesAsStrings());
             Assert.Equal(2, I.GetIndex("b"));
+            Assert.Throws<XPRMException>(() => I.GetIndex("c"));
             Assert.True(I.IsDynamic && !I.IsRange);
             var A = (XPRMArray)m.FindIdentifier("A");
             Assert.False(A.IsDynamic);
