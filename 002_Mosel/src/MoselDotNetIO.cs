@@ -288,6 +288,15 @@ namespace Mosel
 		/// <param name="dnField">An opaque data structure used to keep track of the currently
 		/// initialised field.  This pointer is meant to be passed along to any recursive calls.</param>
 		internal abstract void InitTo(nint ctx, ref DllImports.XPRMalltypes moselObj, object rootObj, ValueAccessor dnField);
+
+		/// <summary>
+		/// The record in slot i of a .NET array, a new one when the slot is empty. A struct is a
+		/// copy, so the caller stores it back once its fields are written.
+		/// </summary>
+		protected static object RecordAt(Array dnArray, int i)
+		{
+			return dnArray.GetValue(i) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+		}
 		
 		/// <summary>
 		/// Initialize base information of this initializer.

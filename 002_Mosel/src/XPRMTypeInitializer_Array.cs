@@ -235,9 +235,7 @@ namespace Mosel
             // The loop runs at least once, so the first entry found above is always copied.
             do
             {
-                // A record slot that is empty gets a new record; a struct is a copy, so it is
-                // stored back once its fields are written.
-                object dnElem = vaElemValue != null ? null : dnArray.GetValue(i2) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+                object dnElem = vaElemValue != null ? null : RecordAt(dnArray, i2);
                 // Index values are copied only without 'noindex'; with it, the slot position alone
                 // stands for the index.
                 if (!flags.noindex)

@@ -273,8 +273,7 @@ namespace Mosel
                 int[] indexEntry = (int[])entry.Key;
                 bool[] hasElemFlags = (bool[])entry.Value;
 
-                // An empty slot gets a new record; a struct is a copy, so it is stored back below.
-                object elemStruct = dnArray.GetValue(dnStructNum) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+                object elemStruct = RecordAt(dnArray, dnStructNum);
 
                 for (int j = 0; j < moselIndexSets.Length; ++j)
                 {

@@ -155,8 +155,7 @@ namespace Mosel
                 }
                 else
                 {
-                    // An empty slot gets a new record; a struct is a copy, so it is stored back.
-                    object dnElem = dnArray.GetValue(i) ?? Activator.CreateInstance(dnArray.GetType().GetElementType());
+                    object dnElem = RecordAt(dnArray, i);
                     setElemInitializer.InitTo(ctx, ref mvElem, dnElem, dnElements);
                     dnArray.SetValue(dnElem, i);
                 }
