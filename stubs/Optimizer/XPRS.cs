@@ -1,5 +1,5 @@
 // Plain stand-in for the optimizer's own .NET API (namespace Optimizer), which can't be had here.
-// It holds only the members that 001_BCL calls. It grants no licence: Init always refuses and
+// It holds only the members that BCL calls. It grants no licence: Init always refuses and
 // BeginLicensing answers false.
 using System;
 

@@ -1,5 +1,5 @@
 /* Stand-in for the modelling-language runtime's native interface header: what a module (such as
-   002_Mosel/native) builds against to register itself, its I/O drivers, and to reach the
+   Mosel/native) builds against to register itself, its I/O drivers, and to reach the
    runtime's values through the function table handed back at registration. */
 #ifndef XPRM_NI_H
 #define XPRM_NI_H

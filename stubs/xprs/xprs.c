@@ -1,4 +1,4 @@
-/* Small working replacement for the native modelling layer "xprs" that 001_BCL calls through
+/* Small working replacement for the native modelling layer "xprs" that BCL calls through
  * DllImport: the library settings, its memory accounting, messages, errors, problems and their
  * names. It keeps everything in plain C data structures (xb.h) and hands solving on to lp_solve
  * (solve.c). It grants no licence: XPRBinit always refuses. */
