@@ -509,7 +509,7 @@ namespace BCL
         internal static extern IntPtr impl_xbchsexpr(IntPtr tls);
 
         [DllImport("xprs", CharSet = System.Runtime.InteropServices.CharSet.Ansi, EntryPoint = "XPRBprintexpr", ExactSpelling = false)]
-        internal static extern int impl_xbprintexpr(IntPtr prob, IntPtr exp2, int nl, double n2);
+        internal static extern int impl_xbprintexpr(IntPtr prob, IntPtr expr, int type, double rhs);
 
         [DllImport("xprs", CharSet = System.Runtime.InteropServices.CharSet.Ansi, EntryPoint = "XPRBsetsos", ExactSpelling = false)]
         internal static extern void impl_xbsetsos(IntPtr ls, IntPtr tls);
@@ -1754,11 +1754,11 @@ namespace BCL
             }
         }
 
-        public static int xbprintexpr(IntPtr prob, IntPtr exp2, int nl, double n2)
+        public static int xbprintexpr(IntPtr prob, IntPtr expr, int type, double rhs)
         {
             using (new DllImportInvocation())
             {
-                return impl_xbprintexpr(prob, exp2, nl, n2);
+                return impl_xbprintexpr(prob, expr, type, rhs);
             }
         }
 

@@ -156,10 +156,10 @@ namespace BCL
                 // Free all currently living problems
                 lock (XPRBprob.CreationAndDeletionLock) {
                     while(liveProblems.Any()) {
-                        var roob = liveProblems.First();
-                        liveProblems.Remove(roob);
+                        var probRef = liveProblems.First();
+                        liveProblems.Remove(probRef);
                         // Target is null for a problem the GC has already collected.
-                        var prob = (XPRBprob)roob.Target;
+                        var prob = (XPRBprob)probRef.Target;
                         if (prob != null)
                             prob.Dispose();
                     }

@@ -29,7 +29,7 @@ namespace BCL {
             // explicit Dispose both run.
             IntPtr b = Interlocked.Exchange(ref value, IntPtr.Zero);
             if (b != IntPtr.Zero)
-                DllImports.xbdelbasis(((void**)(void*)(IntPtr)(b)));
+                DllImports.xbdelbasis(((void**)(void*)b));
         }
 
         internal void incrementRefCount() {
@@ -58,21 +58,21 @@ namespace BCL {
         /// </summary>
         public unsafe XPRBbasis() {
             VbasRef = null;
-            basRef = (IntPtr)(void*)VbasRef;
+            basRef = (IntPtr)VbasRef;
             basRefHolder = new BasisRefHolder(basRef);
         }
 
         public unsafe XPRBbasis(IntPtr b) {
             VbasRef = null;
             VbasRef = DllImports.xbsavebasis_prob(b);
-            basRef = (IntPtr)(void*)VbasRef;
+            basRef = (IntPtr)VbasRef;
             basRefHolder = new BasisRefHolder(basRef);
         }
 
         public unsafe XPRBbasis(XPRBprob prob) {
             VbasRef = null;
             VbasRef = DllImports.xbsavebasis_prob(prob.getCRef());
-            basRef = (IntPtr)(void*)VbasRef;
+            basRef = (IntPtr)VbasRef;
             basRefHolder = new BasisRefHolder(basRef);
         }
 
@@ -82,7 +82,7 @@ namespace BCL {
         /// </summary>
         public unsafe XPRBbasis(XPRBbasis b) {
             VbasRef = b.VbasRef;
-            basRef = (IntPtr)(void*)VbasRef;
+            basRef = (IntPtr)VbasRef;
             basRefHolder = b.basRefHolder;
             b.basRefHolder.incrementRefCount();
         }
@@ -99,20 +99,20 @@ namespace BCL {
         public unsafe void Dispose() {
             // A null handle skips the decrement, so repeated Dispose calls release the shared
             // holder only once.
-            if ((void*)(IntPtr)VbasRef != null) {
+            if (VbasRef != null) {
                 VbasRef = null;
-                basRef = (IntPtr)(void*)VbasRef;
+                basRef = (IntPtr)VbasRef;
                 basRefHolder.decrementRefCount();
                 basRefHolder = new BasisRefHolder(basRef);
             }
         }
 
         public unsafe IntPtr getCRef() {
-            return (IntPtr)(void*)VbasRef;
+            return (IntPtr)VbasRef;
         }
 
         public unsafe bool isValid() {
-            return !((void*)(IntPtr)VbasRef == null);
+            return VbasRef != null;
         }
 
         public void reset() {

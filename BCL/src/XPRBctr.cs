@@ -665,7 +665,7 @@ namespace BCL
         /// memo carries the native iteration position between calls; it starts at IntPtr.Zero and a
         /// returned zero ends the iteration with null.
         /// </summary>
-        private XPRBterm t(ref IntPtr memo)
+        private XPRBterm nextTerm(ref IntPtr memo)
         {
             double coef;
             IntPtr varptr;
@@ -679,11 +679,11 @@ namespace BCL
             }
         }
 
-        private XPRBqterm qt(ref IntPtr memo)
+        private XPRBqterm nextQTerm(ref IntPtr memo)
         {
             IntPtr v1, v2;
             double coef;
-            // Like t, but each step yields one quadratic term with both variable handles and its
+            // Like nextTerm, but each step yields one quadratic term with both variable handles and its
             // coefficient.
             memo = DllImports.xbgetnextqterm(getctrRef(), memo, out v1, out v2, out coef);
             try { return memo == IntPtr.Zero ? null : new XPRBqterm(coef, new XPRBvar(v1), new XPRBvar(v2)); }
@@ -729,9 +729,9 @@ namespace BCL
         /// </returns>
         public System.Collections.Generic.IEnumerable<XPRBterm> getTerms()
         {
-            // Terms are read lazily through the cursor in t, so changing the constraint while
+            // Terms are read lazily through the cursor in nextTerm, so changing the constraint while
             // iterating affects what later steps return.
-            return XPRB.iterNext(this.t);
+            return XPRB.iterNext(this.nextTerm);
         }
 
         /// <summary>
@@ -740,7 +740,7 @@ namespace BCL
         public System.Collections.Generic.IEnumerable<XPRBqterm> getQTerms()
         {
             // Same lazy cursor iteration as getTerms, over the quadratic terms.
-            return XPRB.iterNext(this.qt);
+            return XPRB.iterNext(this.nextQTerm);
         }
     }
 }

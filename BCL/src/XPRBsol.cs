@@ -43,11 +43,11 @@ namespace BCL
     public double? getVar(XPRBvar var)
     {
         double val;
-        int doesExist = DllImports.xbgetsolvar(sol_ref, var.getCRef(), out val);
+        int status = DllImports.xbgetsolvar(sol_ref, var.getCRef(), out val);
         GC.KeepAlive(prob);
         // A nonzero status or a NaN value maps to null, so a variable with no value in this
         // solution reads as null rather than a number.
-        if(doesExist != 0 || Double.IsNaN(val))
+        if(status != 0 || Double.IsNaN(val))
             return null;
         return val;
     }
