@@ -664,8 +664,7 @@ namespace BCL
             try
             {
                 double lob = 0;
-                // 1e20 is used as the documented +inf default upper bound.
-                double upb = 1e20;
+                double upb = BCLconstant.XPRB_INFINITY;
                 return new XPRBvar(DllImports.xbnewvar_prob(prob_ref, type, name, lob, upb), this);
             }
             finally
@@ -695,10 +694,9 @@ namespace BCL
         {
             try
             {
-                // Type 0 corresponds to the documented default XB_PL.
-                int type = 0;
+                int type = BCLconstant.XPRB_PL;
                 double lob = 0;
-                double upb = 1e20;
+                double upb = BCLconstant.XPRB_INFINITY;
                 return new XPRBvar(DllImports.xbnewvar_prob(prob_ref, type, name, lob, upb), this);
             }
             finally { GC.KeepAlive(this); }
@@ -736,7 +734,7 @@ namespace BCL
             {
                 // The native constraint is created with only a name. The relation is applied
                 // afterwards by the XPRBctr constructor.
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, 0), ac, this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, BCLconstant.XPRB_N), ac, this);
             }
             finally
             {
@@ -765,14 +763,14 @@ namespace BCL
         {
             // The relation wrapper is built before the native call. It is then kept alive in
             // finally until the constructor has consumed it.
-            XPRBrelation temp_ext = new XPRBrelation(eac);
+            XPRBrelation rel = new XPRBrelation(eac);
             try
             {
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, 0), temp_ext, this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, BCLconstant.XPRB_N), rel, this);
             }
             finally
             {
-                GC.KeepAlive(temp_ext);
+                GC.KeepAlive(rel);
                 GC.KeepAlive(this);
             }
         }
@@ -795,15 +793,15 @@ namespace BCL
         /// @function newCtr
         public XPRBctr newCtr(XPRBexpr eac)
         {
-            XPRBrelation temp_ext = new XPRBrelation(eac);
+            XPRBrelation rel = new XPRBrelation(eac);
             try
             {
                 // A null name leaves naming to the native library.
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, 0), temp_ext, this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, BCLconstant.XPRB_N), rel, this);
             }
             finally
             {
-                GC.KeepAlive(temp_ext);
+                GC.KeepAlive(rel);
                 GC.KeepAlive(this);
             }
         }
@@ -829,15 +827,15 @@ namespace BCL
         {
             // The variable is wrapped as an expression and then as a relation, giving the same
             // path as newCtr(XPRBexpr).
-            XPRBrelation temp_ext = new XPRBrelation(new XPRBexpr(v));
+            XPRBrelation rel = new XPRBrelation(new XPRBexpr(v));
             try
             {
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, 0), temp_ext, this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, BCLconstant.XPRB_N), rel, this);
             }
             finally
             {
                 GC.KeepAlive(this);
-                GC.KeepAlive(temp_ext);
+                GC.KeepAlive(rel);
             }
         }
 
@@ -858,7 +856,7 @@ namespace BCL
         {
             try
             {
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, 0), this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, name, BCLconstant.XPRB_N), this);
             }
             finally
             {
@@ -884,7 +882,7 @@ namespace BCL
         {
             try
             {
-                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, 0), ac, this);
+                return new XPRBctr(DllImports.xbnewctr_prob(prob_ref, null, BCLconstant.XPRB_N), ac, this);
             }
             finally
             {
@@ -1069,9 +1067,7 @@ namespace BCL
         public XPRBsos newSos(){
             try
             {
-                // Order 0 is passed here, whereas the remarks describe order-type 1. The native
-                // library interprets 0.
-                return new XPRBsos(DllImports.xbnewsos_prob(prob_ref, null, 0), this);
+                return new XPRBsos(DllImports.xbnewsos_prob(prob_ref, null, BCLconstant.XPRB_S1), this);
             }
             finally
             {
@@ -1596,7 +1592,7 @@ namespace BCL
             // The per-item format is repeated numData times. The last '}' is then located so any
             // text after it can be cut.
             string largerFormat = "";
-            object[] temp;
+            object[] items;
             int ncols = 0;
             // The per-item format is repeated numData times, so the scanner reads up to numData
             // items from the line.
@@ -1606,7 +1602,7 @@ namespace BCL
             // becomes "{g} {g} {g}". A format with no '}' gives LastIndexOf -1, and Substring(0,
             // 0) then yields an empty format.
             largerFormat = largerFormat.Substring(0, largerFormat.LastIndexOf('}') + 1);
-            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out temp);
+            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out items);
             // A negative count means end of file. output is set to null in that case.
             if (ncols < 0)
             {
@@ -1618,7 +1614,7 @@ namespace BCL
             {
                 // This unboxing cast throws if the scanner produced an item that is not a boxed
                 // double.
-                output[i] = (double)temp[i];
+                output[i] = (double)items[i];
             }
             return ncols;
         }
@@ -1638,12 +1634,12 @@ namespace BCL
         public int XPRBreadarrline(StreamReader fileStreamIn, int maxlen, string format, out int[] output, int numData)
         {
             string largerFormat = "";
-            object[] temp;
+            object[] items;
             int ncols = 0;
             for (int i = 0; i < numData; i++)
                 largerFormat += format;
             largerFormat = largerFormat.Substring(0, largerFormat.LastIndexOf('}') + 1);
-            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out temp);
+            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out items);
             if (ncols < 0)
             {
                 output = null;
@@ -1653,7 +1649,7 @@ namespace BCL
             for (int i = 0; i < ncols; i++)
             {
                 // The unboxing cast requires each scanned item to be a boxed int.
-                output[i] = (int)temp[i];
+                output[i] = (int)items[i];
             }
             return ncols;
         }
@@ -1697,12 +1693,12 @@ namespace BCL
         public int XPRBreadarrline(StreamReader fileStreamIn, int maxlen, string format, out string[] output, int numData)
         {
             string largerFormat = "";
-            object[] temp;
+            object[] items;
             int ncols = 0;
             for (int i = 0; i < numData; i++)
                 largerFormat += format;
             largerFormat = largerFormat.Substring(0, largerFormat.LastIndexOf('}') + 1);
-            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out temp);
+            ncols = XPRBreadline(fileStreamIn, maxlen, largerFormat, out items);
             if (ncols < 0)
             {
                 output = null;
@@ -1712,7 +1708,7 @@ namespace BCL
             for (int i = 0; i < ncols; i++)
             {
                 // Items that are not strings make this cast throw.
-                output[i] = (string)temp[i];
+                output[i] = (string)items[i];
             }
             return ncols;
         }
@@ -1732,49 +1728,48 @@ namespace BCL
         public int XPRBreadline(StreamReader fileStreamIn, int maxlen, string format, out object[] output)
         {
 
-            string temp = null;
-            string outTemp = "";
+            string line = null;
+            string joined = "";
             while (true)
             {
                 // Reading stops at end of stream, and -1 signals end of file to the callers.
-                if ((temp = fileStreamIn.ReadLine()) == null)
+                if ((line = fileStreamIn.ReadLine()) == null)
                 {
                     output = null;
                     return -1;
                 }
-                if (temp.Length == 0) continue;
+                if (line.Length == 0) continue;
                 // The line is truncated to maxlen before trimming. For example, with maxlen 5, "ab
                 // cdefg" becomes "ab cd".
-                temp = temp.Substring(0, temp.Length >= maxlen ? maxlen : temp.Length);
-                temp = temp.Trim();
+                line = line.Substring(0, line.Length >= maxlen ? maxlen : line.Length);
+                line = line.Trim();
                 // Lines starting with '!' are comment lines and are skipped entirely.
-                if (temp.StartsWith("!") || temp.StartsWith("\r") || temp.StartsWith("\n"))
+                if (line.StartsWith("!") || line.StartsWith("\r") || line.StartsWith("\n"))
                     continue;
                 // Text from '!' onward is an inline comment and is dropped, and tabs become
                 // spaces. Tabs are only converted on lines that had a comment.
-                if (temp.IndexOf('!') != -1)
+                if (line.IndexOf('!') != -1)
                 {
-                    temp = temp.Remove(temp.IndexOf('!'), temp.Length - temp.IndexOf('!'));
-                    temp = temp.Replace('\t', ' ');
-                    temp = temp.Trim();
+                    line = line.Remove(line.IndexOf('!'), line.Length - line.IndexOf('!'));
+                    line = line.Replace('\t', ' ');
+                    line = line.Trim();
                 }
                 // A trailing '&' continues the logical line onto the next one. For example, "1 2
                 // &" followed by "3" is scanned as "1 2  3".
-                if (!(temp.EndsWith("&")))
+                if (!(line.EndsWith("&")))
                     break;
                 else
                 {
                     // Every '&' is replaced, not just the trailing one.
-                    temp = temp.Replace('&', ' ');
-                    outTemp += temp;
-                    temp = null;
+                    line = line.Replace('&', ' ');
+                    joined += line;
+                    line = null;
                 }
             }
-            // After a continuation the loop only exits on a non-continued line, so temp is set
-            // here. outTemp then holds all the joined pieces.
-            outTemp += temp;
-            Scanner sa = new Scanner();
-            output = sa.Scan(outTemp, format);
+            // After a continuation the loop only exits on a non-continued line, so line is set
+            // here. joined then holds all the joined pieces.
+            joined += line;
+            output = new Scanner().Scan(joined, format);
 
             // The number of items returned is the scanner's output length.
             return output.GetLength(0);

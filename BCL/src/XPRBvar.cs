@@ -362,8 +362,7 @@ namespace BCL
     public static XPRBrelation operator==(XPRBvar l1, double num)
     {
         // The constant goes into the left side: x == 5 becomes x - 5 == 0.
-        var diff = (l1) - num;
-        return diff == 0.0;
+        return (l1 - num) == 0.0;
     }
 
     /// <exception cref="UnsupportedRelationTypeException"></exception>
@@ -375,14 +374,12 @@ namespace BCL
 
     public static XPRBrelation operator<=(XPRBvar l1, double num)
     {
-      var diff = (l1) - num;
-      return diff <= 0.0;
+      return (l1 - num) <= 0.0;
     }
 
     public static XPRBrelation operator>=(XPRBvar l1, double num)
     {
-      var diff = (l1) - num;
-      return diff >= 0.0;
+      return (l1 - num) >= 0.0;
     }
 
     /// <summary>Creates an expression from two variable as multiplicands in a product.</summary>
@@ -574,49 +571,47 @@ namespace BCL
 
     public static XPRBrelation EqualTo(XPRBvar l1, XPRBvar vl2)
     {
-      // Relation type codes used here: 1 for <=, 2 for >=, 3 for ==. All of these are applied to
-      // l1 - vl2 compared with zero.
-      return new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), 3);
+      return new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), XPRBrel.EQ);
     }
 
     public static XPRBrelation LeEq(XPRBvar l1, XPRBvar vl2)
     {
-      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), 1));
+      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), XPRBrel.LEQ));
     }
 
     public static XPRBrelation GtEq(XPRBvar l1, XPRBvar vl2)
     {
-      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), 2));
+      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(vl2), XPRBrel.GEQ));
     }
 
     public static XPRBrelation EqualTo(XPRBvar l1, XPRBterm tl2)
     {
-      return new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), 3);
+      return new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), XPRBrel.EQ);
     }
 
     public static XPRBrelation LeEq(XPRBvar l1, XPRBterm tl2)
     {
-      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), 1));
+      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), XPRBrel.LEQ));
     }
 
     public static XPRBrelation GtEq(XPRBvar l1, XPRBterm tl2)
     {
-      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), 2));
+      return (new XPRBrelation(new XPRBexpr(l1) - new XPRBexpr(tl2), XPRBrel.GEQ));
     }
 
     public static XPRBrelation EqualTo(XPRBterm t1, XPRBvar v2)
     {
-      return new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), 3);
+      return new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), XPRBrel.EQ);
     }
 
     public static XPRBrelation LeEq(XPRBterm t1, XPRBvar v2)
     {
-      return (new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), 1));
+      return (new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), XPRBrel.LEQ));
     }
 
     public static XPRBrelation GtEq(XPRBterm t1, XPRBvar v2)
     {
-      return (new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), 2));
+      return (new XPRBrelation(new XPRBexpr(t1) - new XPRBexpr(v2), XPRBrel.GEQ));
     }
 
     /// <summary>
