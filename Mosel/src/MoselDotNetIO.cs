@@ -78,15 +78,15 @@ namespace Mosel
 		/// <summary>
 		/// Type property holding the name of the type
 		/// </summary>
-		private const int TPROP_NAME=0;
+		private const int TPROP_NAME=DllImports.XPRM_TPROP_NAME;
 		/// <summary>
 		/// Type property holding the type code the type expands to
 		/// </summary>
-		private const int TPROP_EXPANDED=2;
+		private const int TPROP_EXPANDED=DllImports.XPRM_TPROP_EXP;
 		/// <summary>
 		/// Type code that stands for a generic record
 		/// </summary>
-		private const int RECORD_TYPECODE=0xA000;
+		private const int RECORD_TYPECODE=(int)XPRMVarStruct.REC;
 
 		private int typecode;
 		private int expanded_typecode;
@@ -107,7 +107,7 @@ namespace Mosel
 				DllImports.XPRMalltypes expanded;
 				int basetype=(int)DllImports.XPRM_TYP(expanded_typecode);
 				//Not one of the core types: look up the type it expands to
-				if ((basetype<1 || basetype>6) && DllImports.XPRMnifct_gettypeprop(ctx,typecode,TPROP_EXPANDED,out expanded)==0 && expanded.integer!=expanded_typecode)
+				if ((basetype<XPRMType.INTEGER || basetype>XPRMType.LINCTR) && DllImports.XPRMnifct_gettypeprop(ctx,typecode,TPROP_EXPANDED,out expanded)==0 && expanded.integer!=expanded_typecode)
 				{
 					// A generic record stops the expansion, because the record code itself is what
 					// the initializers switch on.

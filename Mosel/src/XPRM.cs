@@ -516,7 +516,7 @@ namespace Mosel
       // Fixed 1024-byte buffer with the last byte held back for the terminator; when the engine
       // reports failure an exception is thrown instead.
       byte[] b = new byte[1024];
-      if(DllImports.XPRMpathcheck(path,b,b.Length-1,1)!=0) throw new XPRMException("Unable to expand local path");
+      if(DllImports.XPRMpathcheck(path,b,b.Length-1,(int)XPRM_RCHK.NOCHK)!=0) throw new XPRMException("Unable to expand local path");
 
       return AsUtf8.fromUtf8(b);
     }

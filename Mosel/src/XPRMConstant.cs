@@ -51,7 +51,7 @@ namespace Mosel
 	{
 
 		public XPRMConstantInteger(XPRMObject owner, string n, int v)
-			: base(owner, n, 1)
+			: base(owner, n, XPRMType.INTEGER)
 		{
 			val = v;
 		}
@@ -86,7 +86,7 @@ namespace Mosel
 	{
 
 		public XPRMConstantReal(XPRMObject owner, string n, double v)
-			: base(owner, n, 2)
+			: base(owner, n, XPRMType.REAL)
 		{
 			val = v;
 		}
@@ -123,7 +123,7 @@ namespace Mosel
 	{
 
 		public XPRMConstantBoolean(XPRMObject owner, string n, bool v)
-			: base(owner, n, 4)
+			: base(owner, n, XPRMType.BOOLEAN)
 		{
 			val = v;
 		}
@@ -159,7 +159,7 @@ namespace Mosel
 	{
 
 		public XPRMConstantString(XPRMObject owner, string n, string v)
-			: base(owner, n, 3)
+			: base(owner, n, XPRMType.STRING)
 		{
 			val = v;
 		}

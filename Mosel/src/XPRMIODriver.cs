@@ -81,9 +81,9 @@ namespace Mosel
         /// Open-mode bit flags from Mosel. ModeInit marks an open made from an initialisations
         /// block.
         /// </summary>
-        internal const int ModeBinary = 1;
-        internal const int ModeWrite = 2;
-        internal const int ModeInit = 32;
+        internal const int ModeBinary = DllImports.XPRM_F_BINARY;
+        internal const int ModeWrite = DllImports.XPRM_F_WRITE;
+        internal const int ModeInit = DllImports.XPRM_F_INIT;
 
         internal IODrv_DotNet(mmDotNet mmdn) : base(mmdn)
         {

@@ -29,10 +29,10 @@ namespace Mosel
     {
         internal IntPtr lstRef;
         /// <summary>
-        /// For a real list the type is read from Mosel and marked with the 0x4000 bit; the typecode
+        /// For a real list the type is read from Mosel and marked as a list; the typecode
         /// argument is used only when lstRef is null.
         /// </summary>
-        internal XPRMList(XPRMObject owner, int typecode, IntPtr lstRef) : base(owner, lstRef != IntPtr.Zero ? 0x4000 | (int)DllImports.XPRM_TYP(DllImports.XPRMgetlisttype(lstRef)) : typecode)
+        internal XPRMList(XPRMObject owner, int typecode, IntPtr lstRef) : base(owner, lstRef != IntPtr.Zero ? (int)XPRMVarStruct.LIST | (int)DllImports.XPRM_TYP(DllImports.XPRMgetlisttype(lstRef)) : typecode)
         {
             this.lstRef = lstRef;
         }
@@ -41,7 +41,7 @@ namespace Mosel
         {
             get
             {
-                return (Type & 0x20000) != 0;
+                return (Type & (int)XPRMStorageState.GRP_DYN) != 0;
             }
         }
 

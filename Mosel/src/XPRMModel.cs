@@ -74,7 +74,7 @@ namespace Mosel {
         public XPRMVersion Version {
             get { 
                 DllImports.XPRMalltypes p=new DllImports.XPRMalltypes();
-                DllImports.XPRMgetmodprop(model, 2, out p);
+                DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_VERSION, out p);
                 // Keeps this object alive until the native call has returned, so the finalizer
                 // cannot unload the model mid-call; the same pattern follows every P/Invoke below.
                 System.GC.KeepAlive(this);
@@ -202,8 +202,8 @@ namespace Mosel {
                     // (at this stage the model better be specified as we are not cheating).
                     if (model != null) {
                         DllImports.XPRMalltypes p;
-                        // Property 0 of a type is its name; a non-zero return is a failure.
-                        if(DllImports.XPRMgettypeprop(model.Reference, (int)DllImports.XPRM_TYP(t), 0, out p)!=0) {
+                        // A non-zero return is a failure.
+                        if(DllImports.XPRMgettypeprop(model.Reference, (int)DllImports.XPRM_TYP(t), DllImports.XPRM_TPROP_NAME, out p)!=0) {
                             throw new XPRMException("XPRMgettypeprop failed to get name of type " +((int)DllImports.XPRM_TYP(t)).ToString());
                         }
                         return p.GetString();
@@ -266,9 +266,8 @@ namespace Mosel {
                 case XPRMVarStruct.REF: return "reference";
                 case XPRMVarStruct.ARRAY: return "array";
                 case XPRMVarStruct.SET: return "set";
-                // A procedure structure with type 0 (no return type) is a procedure, otherwise a
-                // function.
-                case XPRMVarStruct.PROC: return type == 0?"procedure":"function";
+                // A procedure structure with no return type is a procedure, otherwise a function.
+                case XPRMVarStruct.PROC: return type == XPRMVarType.NOT?"procedure":"function";
                 case XPRMVarStruct.MEM: return "memory block";
 
                 // Description of variable not expanded/done with the run time system
@@ -304,7 +303,7 @@ namespace Mosel {
         {
             XPRMVarType type = DllImports.XPRM_TYP(typecode);
             XPRMVarStruct str = DllImports.XPRM_STR(typecode);
-            if(type == 0 || type == XPRMVarType.INT ||
+            if(type == XPRMVarType.NOT || type == XPRMVarType.INT ||
                 type == XPRMVarType.REAL || type == XPRMVarType.STRING ||
                 type == XPRMVarType.BOOL || type == XPRMVarType.MPVAR ||
                 type == XPRMVarType.LINCTR || str == XPRMVarStruct.ARRAY ||
@@ -318,10 +317,10 @@ namespace Mosel {
                 DllImports.XPRMalltypes p=new DllImports.XPRMalltypes();
                 // Fully expanded/structured or user-defined type - get name from run time:
                 // name may need to be kept for output!
-                DllImports.XPRMgettypeprop(Reference, typecode, 0, out p);
+                DllImports.XPRMgettypeprop(Reference, typecode, DllImports.XPRM_TPROP_NAME, out p);
                 string name=p.GetString();
                 // Find out whether the type is a record?
-                DllImports.XPRMgettypeprop(Reference, typecode, 2, out p);
+                DllImports.XPRMgettypeprop(Reference, typecode, DllImports.XPRM_TPROP_EXP, out p);
                 int flags=p.integer; // ID flags (CPAR_READ, CPAR_WRITE)
                 System.GC.KeepAlive(this);
                 return new XPRMUserType(this, name, typecode, flags);
@@ -749,8 +748,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             try {
-                // Bit 0 of the problem status word.
-                return (DllImports.XPRMgetprobstat(model) & 1) != 0;
+                return (DllImports.XPRMgetprobstat(model) & DllImports.XPRM_PBSOL) != 0;
             } finally {
                 System.GC.KeepAlive(this);
             }
@@ -803,7 +801,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 0, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_NAME, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
@@ -820,7 +818,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 3, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_SYSCOM, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
@@ -837,7 +835,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 4, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_USRCOM, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
@@ -853,7 +851,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 1, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_ID, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
@@ -869,7 +867,7 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 5, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_SIZE, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
@@ -885,11 +883,11 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
             DllImports.XPRMalltypes p;
-            if(DllImports.XPRMgetmodprop(model, 7, out p)!=0) {
+            if(DllImports.XPRMgetmodprop(model, DllImports.XPRM_PROP_DATE, out p)!=0) {
                 throw new XPRMException("Unexpected failure getting information using XPRMgetmodprop");
             }
             System.GC.KeepAlive(this);
-            // Property 7 is read as seconds since 1970-01-01 and produces a DateTime of
+            // The date is read as seconds since 1970-01-01 and produces a DateTime of
             // unspecified kind.
             DateTime datezero=new DateTime(1970, 1, 1);
             return datezero.AddSeconds((ulong)p.size);

@@ -96,10 +96,9 @@ namespace Mosel
 			{
 				try
 				{
-					// The live set type is read back from the native set and tagged with 0x3000 to
-					// mark it as a set code; an uninitialised set falls back to the type given at
-					// construction.
-					if (IsInitialised) return (int)DllImports.XPRM_TYP(DllImports.XPRMgetsettype(setref)) | 0x3000;
+					// The live set type is read back from the native set and tagged as a set code; an
+					// uninitialised set falls back to the type given at construction.
+					if (IsInitialised) return (int)DllImports.XPRM_TYP(DllImports.XPRMgetsettype(setref)) | (int)XPRMVarStruct.SET;
 					else return dfltType;
 				}
 				finally
@@ -126,9 +125,8 @@ namespace Mosel
 		/// </summary>
 		public bool IsRange
 		{
-			// A set counts as a range when bit 0x40000 is clear; an uninitialised set is never a
-			// range.
-			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & 0x40000)==0);}
+			// A set counts as a range when GRP_GEN is clear; an uninitialised set is never a range.
+			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & (int)XPRMStorageState.GRP_GEN)==0);}
 		}
 
 		/// <summary>
@@ -136,7 +134,7 @@ namespace Mosel
 		/// </summary>
 		public bool IsDynamic
 		{
-			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & 0x20000)!=0);}
+			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & (int)XPRMStorageState.GRP_DYN)!=0);}
 		}
 
 		/// <summary>
@@ -144,7 +142,7 @@ namespace Mosel
 		/// </summary>
 		public bool IsFixed
 		{
-			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & 0x80000)!=0);}
+			get {return IsInitialised && ((DllImports.XPRMgetsettype(setref) & DllImports.XPRM_MSK_FIN)!=0);}
 		}
 
 		/// <summary>

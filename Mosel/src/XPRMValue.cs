@@ -169,12 +169,12 @@ namespace Mosel {
 	  if (name != null)
 	    return new XPRMLinCtrIdentifier(owner.Model, name, val.linctr);
 	  return new XPRMLinCtr(owner.Model, val.linctr);
-	// Other type numbers are looked up through type property 2; its structure part selects record,
+	// Other type numbers are looked up through their expansion; its structure part selects record,
 	// problem, procedure or union.
 	default:
 	  DllImports.XPRMalltypes ti;
 	  if (DllImports.XPRMgettypeprop(owner.Model.Reference, (int)typ,
-					 2, out ti) == 0) {
+					 DllImports.XPRM_TPROP_EXP, out ti) == 0) {
 	    if (DllImports.XPRM_STR(ti.integer) == XPRMVarStruct.REC) {
 	      if (name != null)
 		return new XPRMRecordIdentifier(owner.Model, name, (int)typ, val.moselref);

@@ -40,7 +40,7 @@ namespace Mosel
         public override bool IsInitialised { get { return arrRef!=DllImports.NULL; } }
 
         /// <summary>Determine whether array is dynamic.</summary>
-        public bool IsDynamic { get { return (Type & 393216)!=0; } }
+        public bool IsDynamic { get { return (Type & DllImports.XPRM_MSK_GRP)!=0; } }
 
         /// <summary>Determine number of entries in array.</summary>
         public int Size
@@ -77,7 +77,7 @@ namespace Mosel
                 DllImports.XPRMgetarrsets(arrRef, refs);
                 for (int i=0; i<refs.Length; i++)
                     sets[i]=new XPRMSet(this,
-                        12288 |
+                        (int)XPRMVarStruct.SET |
                         (int)DllImports.XPRM_TYP(DllImports.XPRMgetsettype(refs[i])),
                         refs[i]);
                 // Keeps the model alive past the native calls above, including the set type

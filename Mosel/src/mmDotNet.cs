@@ -71,7 +71,7 @@ namespace Mosel
 				// The message is handed back to the engine because an exception cannot cross the
 				// native boundary; a null pointer marks the open as failed.
 				DllImports.XPRMnifct_setioerrmsg(ctx, e.Message, 255);
-				mode &= ~64;
+				mode &= ~DllImports.XPRM_F_SILENT;
 				return IntPtr.Zero;
 			}
 		}
@@ -91,7 +91,7 @@ namespace Mosel
 			catch (Exception e)
 			{
 				DllImports.XPRMnifct_setioerrmsg(ctx, e.Message, 255);
-				mode &= ~64;
+				mode &= ~DllImports.XPRM_F_SILENT;
 				return IntPtr.Zero;
 			}
 		}

@@ -444,7 +444,7 @@ namespace Mosel
                 else {
                     DllImports.XPRMalltypes refres, tmp;
                     // Property 0 supplies the type name and property 1 its integer meta value.
-                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 0, out refres);
+                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), DllImports.XPRM_TPROP_NAME, out refres);
                     DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 1, out tmp);
                     nt=new XPRMNativeType(Model, refres.GetString(), type, tmp.integer);
                 }
