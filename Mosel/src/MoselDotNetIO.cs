@@ -121,8 +121,7 @@ namespace Mosel
 						// Expands recursively until it reaches a core type, a record or a type
 						// that does not expand. The original code is kept in typecode for error
 						// messages.
-						MoselTypeCode expandedCode=new MoselTypeCode(ctx,expanded.integer);
-						this.expanded_typecode=expandedCode.ExpandedTypeNumber;
+						this.expanded_typecode=new MoselTypeCode(ctx,expanded.integer).ExpandedTypeNumber;
 						this.typename=GetTypeName(ctx,typecode);
 					}
 				}

@@ -18,7 +18,7 @@ namespace Mosel {
         private XPRMMParameter(XPRMModel model, XPRMIdentifier id) : base(model, id.Name, id.Type) {
             // The identifier found is itself the value object; the cast fails if it is not an
             // XPRMValue.
-            val=(XPRMValue)(object)id;
+            val=(XPRMValue)id;
         }
 
         /// <summary>

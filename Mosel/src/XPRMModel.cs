@@ -166,7 +166,7 @@ namespace Mosel {
         /// <param name="t">the type code of a (fully described) type</param>
         /// <returns>the name of this type</returns>
         public string GetTypeName(int t) {
-            return GetTypeName(this, (int)t);
+            return GetTypeName(this, t);
         }
 
         /// <summary>
@@ -963,7 +963,7 @@ namespace Mosel {
                 }
                 default: {
                     try {
-                        return (XPRMIdentifier)(object)XPRMValue.MakeValue(this, name, typecode, p);
+                        return (XPRMIdentifier)XPRMValue.MakeValue(this, name, typecode, p);
                     }
                     catch(Exception e) {
                         throw new XPRMException("Error wrapping identifier '" + name

@@ -26,7 +26,7 @@ namespace Mosel
     {
         // A model returns itself; other objects ask their owner. The Owner!=this check stops a
         // self-owned object from recursing forever.
-        get { return this is XPRMModel ? (XPRMModel)(object)this : 
+        get { return this is XPRMModel ? (XPRMModel)this : 
             (Owner!=null && Owner!=this ? Owner.Model : null); }
     }
   }

@@ -74,8 +74,7 @@ namespace Mosel
 
                     // A separate initializer is built for every element because elements may
                     // differ in type.
-                    MoselTypeCode elemTypeCode = new MoselTypeCode(ctx, elemTypenum);
-                    XPRMTypeInitializer initializer = Create(ctx, elemTypeCode);
+                    XPRMTypeInitializer initializer = Create(ctx, new MoselTypeCode(ctx, elemTypenum));
                     initializer.InitFrom(ctx, ref mvElem, dnElem, vaElemValue);
                     ++result;
                 }

@@ -46,8 +46,7 @@ namespace Mosel
         internal override XPRMtypeval InitNew(IntPtr ctx, object rootObj, ValueAccessor dnField)
         {
             // This typecode is unknown - default to plain list
-            XPRMTypeInitializer initializer = new XPRMTypeInitializer_List(ctx, typecode, flags);
-            return initializer.InitNew(ctx, rootObj, dnField);
+            return new XPRMTypeInitializer_List(ctx, typecode, flags).InitNew(ctx, rootObj, dnField);
         }
 
 

@@ -46,9 +46,7 @@ namespace Mosel
                 label = AsUtf8.fromUtf8(pLabel);
                 // Returning 1 tells Mosel to go on to the next record. The user's true result is
                 // turned into 0, and false into 1.
-                var nextrecord = !initFrom(new XPRMInitializeContext(cbinit), label, new XPRMType(model, type));
-
-                return nextrecord ? 1 : 0;
+                return !initFrom(new XPRMInitializeContext(cbinit), label, new XPRMType(model, type)) ? 1 : 0;
             }
             catch (Exception e)
             {

@@ -176,8 +176,7 @@ namespace Mosel
             {
                 // Works in UTF-16 code units. A request of 1 byte gives 0 chars and returns 0,
                 // which the converter sees as end of input.
-                var length = size / 2;
-                var buffer = new char[length];
+                var buffer = new char[size / 2];
                 if (buffer.Length == 0) return 0;
                 var alen = reader.Read(buffer, 0, buffer.Length);
                 Marshal.Copy(buffer, 0, buf, alen);

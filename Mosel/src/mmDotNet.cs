@@ -104,9 +104,7 @@ namespace Mosel
 			// The debug context is treated as a GCHandle to the current model; a zero context
 			// means no model and yields null.
 			GCHandle selfHandle = (GCHandle)mosel_debug_ctx;
-			XPRMModel result = (XPRMModel)selfHandle.Target;
-
-			return result;
+			return (XPRMModel)selfHandle.Target;
 		}
 
 		internal void Bind(string name, object obj)

@@ -320,7 +320,7 @@ namespace Mosel
                 // that module's drivers.
                 if (dso!=null && !oname.Equals(module))
                     continue;
-                lst.Add(new XPRMIODriver(module, name, title, dso==null? (XPRMObject)Owner: dso));
+                lst.Add(new XPRMIODriver(module, name, title, dso==null? Owner: dso));
             }
             GC.KeepAlive(Model);
         }
