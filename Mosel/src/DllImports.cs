@@ -411,16 +411,16 @@ public const int XPRM_PROP_SKEYFP  = 12;/* Secret key fingerprint */
         /// format is marshaled as an ANSI string, not UTF-8, so characters outside ANSI may be
         /// lost.
         /// </summary>
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_dispmsg(IntPtr arg1, string format);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_dispmsg(IntPtr ctx, string format);
         [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_getelsetval(IntPtr ctx, IntPtr set, int ndx, out XPRMalltypes val);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_newref(IntPtr ctx, int type, IntPtr arg3);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_delref(IntPtr ctx, int type, IntPtr arg3);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_newref(IntPtr ctx, int type, IntPtr reference);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_delref(IntPtr ctx, int type, IntPtr reference);
         [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern int XPRMnifct_getlistsize(IntPtr list);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_getnextlistelt(IntPtr list, IntPtr arg2, out int type, out XPRMalltypes elt);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_getnextlistelt(IntPtr list, IntPtr prev, out int type, out XPRMalltypes elt);
         [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern int XPRMnifct_addellist(IntPtr ctx, IntPtr list, int type, ref XPRMalltypes elt);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_getnextfield(IntPtr ctx, IntPtr arg2, int code, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef=typeof(AsUtf8))] out string name, out int type, out int number);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_getfieldval(IntPtr ctx, int code, IntPtr arg3, int num, out XPRMalltypes val);
-        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern int XPRMnifct_setfieldval(IntPtr ctx, int code, IntPtr arg3, int num, ref XPRMalltypes val);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern IntPtr XPRMnifct_getnextfield(IntPtr ctx, IntPtr prev, int code, [MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef=typeof(AsUtf8))] out string name, out int type, out int number);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_getfieldval(IntPtr ctx, int code, IntPtr rec, int num, out XPRMalltypes val);
+        [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern int XPRMnifct_setfieldval(IntPtr ctx, int code, IntPtr rec, int num, ref XPRMalltypes val);
         [DllImport("xprmdn-c-helper", CharSet=CharSet.Ansi, CallingConvention=CallingConvention.Cdecl)] public static extern void XPRMnifct_fnlset(IntPtr ctx, IntPtr set);
         /// <summary>
         /// Array initialisation is bracketed: begin must be matched by end with a status, even when

@@ -10,7 +10,7 @@ namespace Mosel
     /// </summary>
     public class XPRMIODriver : XPRMObjectBase, XPRMNamed
     {
-        private string dso, n, i;
+        private string dso, name, info;
 
         /// <summary>
         /// The argument order is (dso, name, info), which differs from the order the properties are
@@ -19,8 +19,8 @@ namespace Mosel
         internal XPRMIODriver(string dso, string name, string info, XPRMObject owner) : base(owner)
         {
             this.dso = dso;
-            this.n = name;
-            this.i = info;
+            this.name = name;
+            this.info = info;
         }
 
         /// <summary>
@@ -31,7 +31,7 @@ namespace Mosel
         {
             get
             {
-                return n;
+                return name;
             }
         }
 
@@ -67,7 +67,7 @@ namespace Mosel
         {
             get
             {
-                return i;
+                return info;
             }
         }
     }

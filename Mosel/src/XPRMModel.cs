@@ -913,11 +913,11 @@ namespace Mosel {
         /// <returns>An object describing the requested identifier</returns>
         /// <exception cref="XPRMException">Unloaded Model or unknown ident name or an error while converting value</exception>
         public XPRMIdentifier FindIdentifier(String name) {
-            XPRMIdentifier type=TryFindIdentifier(name);
-            if(type==null) {
+            XPRMIdentifier ident=TryFindIdentifier(name);
+            if(ident==null) {
                 throw new XPRMException("Unknown ident "+name);
             }
-            return type;
+            return ident;
         }
 
         /// <summary>
@@ -1120,12 +1120,12 @@ namespace Mosel {
 
             // The name includes the native handle value and stream kind, so each model and stream
             // has one name; rebinding the same kind reuses it.
-            String javaname = string.Format("com.torlemex.XPRM.model-{0}-{1}-stream",
+            String bindName = string.Format("com.torlemex.XPRM.model-{0}-{1}-stream",
                              model, wmd);
             // Recorded so Dispose can unbind it from the environment.
-            PrivateBoundNames.Add(javaname);
-            XPRM.GetXPRM(this).Bind(javaname, stream);
-            String mosname = "dotnet:" + javaname;
+            PrivateBoundNames.Add(bindName);
+            XPRM.GetXPRM(this).Bind(bindName, stream);
+            String mosname = "dotnet:" + bindName;
 
             // The bound stream is named to the runtime through the dotnet: prefix.
             if(DllImports.XPRMsetdefstream(model, (int)wmd, mosname)!=0)
@@ -1145,11 +1145,11 @@ namespace Mosel {
                 throw new XPRMException("Model has been unloaded.");
             }
 
-            String javaname = string.Format("com.torlemex.XPRM.model-{0}-{1}-stream",
+            String bindName = string.Format("com.torlemex.XPRM.model-{0}-{1}-stream",
                              model, wmd);
-            PrivateBoundNames.Add(javaname);
-            XPRM.GetXPRM(this).Bind(javaname, stream);
-            String mosname = "dotnet:" + javaname;
+            PrivateBoundNames.Add(bindName);
+            XPRM.GetXPRM(this).Bind(bindName, stream);
+            String mosname = "dotnet:" + bindName;
 
             if(DllImports.XPRMsetdefstream(model, (int)wmd, mosname)!=0)
                 throw new XPRMException("Unable to set default stream " + wmd +

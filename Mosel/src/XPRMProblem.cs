@@ -7,22 +7,22 @@ namespace Mosel;
 public class XPRMProblem : XPRMValue, XPRMTyped
 {
   public XPRMProblemComponents Components => new(this);
-  nint recRef;
+  nint probRef;
   internal XPRMProblem(XPRMObject owner, int type, nint reference)
     :
     base(owner, type)
   {
-    this.recRef = reference;
+    this.probRef = reference;
   }
-  internal nint Reference => recRef;
+  internal nint Reference => probRef;
   public override XPRMProblem AsProblem() => this;
-  public override bool IsInitialised => recRef != nint.Zero;
+  public override bool IsInitialised => probRef != nint.Zero;
   public override string StructName => "problem";
   /// <summary>
   /// The raw native reference is printed only when it is non-zero.
   /// </summary>
   public override string ToString() => IsInitialised
-      ? String.Format("(problem{0})", recRef)
+      ? String.Format("(problem{0})", probRef)
       : "(problem)";
 }
 

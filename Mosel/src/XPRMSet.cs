@@ -426,11 +426,11 @@ namespace Mosel
 				{
 					// A fresh zeroed union is used so fields the setter does not write hold no
 					// stale data.
-					DllImports.XPRMalltypes dummy=new DllImports.XPRMalltypes();
-					setter(ref dummy);
+					DllImports.XPRMalltypes key=new DllImports.XPRMalltypes();
+					setter(ref key);
 					// The model reference is passed as well as the set, because element lookup
 					// needs the model context.
-					int ndx=DllImports.XPRMgetelsetndx(setObj.Model.Reference,setObj.setref,ref dummy);
+					int ndx=DllImports.XPRMgetelsetndx(setObj.Model.Reference,setObj.setref,ref key);
 					// A negative index means the value is not an element of the set.
 					if (ndx<0)
 						throw new XPRMException("Value not found in the set");

@@ -65,10 +65,10 @@ internal abstract class ValueAccessor
     int parensdepth = 0;
     // Starts after the opening parenthesis, so the first field begins at index 1.
     int lastPos = 1;
-    int pos2 = 0;
-    for (; pos2 < fieldspc.Length; pos2++)
+    int fieldPos = 0;
+    for (; fieldPos < fieldspc.Length; fieldPos++)
     {
-      char cpos = fieldspc[pos2];
+      char cpos = fieldspc[fieldPos];
 
       if (cpos == '(')
       {
@@ -81,12 +81,12 @@ internal abstract class ValueAccessor
       if ((cpos == ')' && parensdepth == 0)
           || (cpos == ',' && parensdepth == 1))
       {
-        string subelem = fieldspc.Substring(lastPos, pos2 - lastPos).Trim();
+        string subelem = fieldspc.Substring(lastPos, fieldPos - lastPos).Trim();
         if (subelem.Length > 0)
         {
           sublst.Add(subelem);
         }
-        lastPos = pos2 + 1;
+        lastPos = fieldPos + 1;
       }
     }
 
@@ -126,11 +126,11 @@ internal abstract class ValueAccessor
       }
       else
       {
-        PropertyInfo pld = type.GetProperty(fieldName);
-        if (pld != null)
+        PropertyInfo prop = type.GetProperty(fieldName);
+        if (prop != null)
         {
-          elem = new ValueAccessor_Property(pld);
-          fieldType = pld.PropertyType;
+          elem = new ValueAccessor_Property(prop);
+          fieldType = prop.PropertyType;
         }
         else
           throw new XPRMException("Field or property '{0}' not found within type '{1}'",
@@ -304,11 +304,11 @@ internal class ValueAccessor_Field : ValueAccessor
 /// </summary>
 internal class ValueAccessor_Property : ValueAccessor
 {
-  PropertyInfo fld;
+  PropertyInfo prop;
 
-  protected internal ValueAccessor_Property(PropertyInfo fld)
+  protected internal ValueAccessor_Property(PropertyInfo prop)
   {
-    this.fld = fld;
+    this.prop = prop;
   }
 
   /// <summary>
@@ -320,7 +320,7 @@ internal class ValueAccessor_Property : ValueAccessor
   {
     if (obj == null)
       throw new NullReferenceException();
-    obj = fld.GetValue(obj, null);
+    obj = prop.GetValue(obj, null);
     return (next == null) ? obj : next.GetValue(obj);
   }
 
@@ -330,11 +330,11 @@ internal class ValueAccessor_Property : ValueAccessor
       throw new NullReferenceException();
     if (next != null)
     {
-      next.SetValue(fld.GetValue(obj, null), val);
+      next.SetValue(prop.GetValue(obj, null), val);
     }
     else
     {
-      fld.SetValue(obj, val, null);
+      prop.SetValue(obj, val, null);
     }
   }  // .SetValue(obj,val)
 
@@ -384,11 +384,11 @@ internal class ValueAccessor_Counter : ValueAccessor
   /// <summary>
   /// Counts from 1 on each read and is never reset.
   /// </summary>
-  int num;
+  int count;
 
   internal ValueAccessor_Counter()
   {
-    num = 0;
+    count = 0;
   }
 
   /// <summary>
@@ -398,7 +398,7 @@ internal class ValueAccessor_Counter : ValueAccessor
   /// <returns> The .Net object containing the retrieved value.</returns>
   internal override object GetValue(object obj)
   {
-    return ++num;
+    return ++count;
   }  // .GetValue(object)
 
   internal override void SetValue(object obj, object val)

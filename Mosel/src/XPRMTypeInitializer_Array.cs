@@ -224,7 +224,7 @@ namespace Mosel
 
             DllImports.XPRMalltypes mvElemRef = new DllImports.XPRMalltypes();
             int[] arrayIndices = new int[arrayInfo.ArrayDimensions];
-            int i2 = 0;
+            int slot = 0;
             // 'all' walks every index combination; otherwise only the entries the array actually
             // holds are visited. A non-zero result from the first-entry call means an empty array,
             // and nothing is copied.
@@ -235,7 +235,7 @@ namespace Mosel
             // The loop runs at least once, so the first entry found above is always copied.
             do
             {
-                object dnElem = vaElemValue != null ? null : RecordAt(dnArray, i2);
+                object dnElem = vaElemValue != null ? null : RecordAt(dnArray, slot);
                 // Index values are copied only without 'noindex'; with it, the slot position alone
                 // stands for the index.
                 if (!flags.noindex)
@@ -255,16 +255,16 @@ namespace Mosel
                 if (vaElemValue != null)
                 {
                     // Points the shared accessor at the current slot before it is used.
-                    vaElemValue.ArrayIndex = i2; // 0-based
+                    vaElemValue.ArrayIndex = slot; // 0-based
                     elemInitializer.InitTo(ctx, ref mvElemRef, dnArray, vaElemValue);
                 }
                 else
                 {
                     elemInitializer.InitTo(ctx, ref mvElemRef, dnElem, dnElemAccessor);
-                    dnArray.SetValue(dnElem, i2);
+                    dnArray.SetValue(dnElem, slot);
                 }
 
-                ++i2;
+                ++slot;
             }
             while ((flags.all ?
                 DllImports.XPRMnifct_getnextarrentry(moselObj.array, arrayIndices) :

@@ -313,13 +313,13 @@ namespace Mosel
 
             public int GetHashCode(object obj)
             {
-                int[] n = (int[])obj;
-                int n2 = 0;
+                int[] indices = (int[])obj;
+                int hash = 0;
                 // Each position is shifted by its place so equal values in different positions do
                 // not cancel; e.g. (1,1) hashes to 1 ^ 2 = 3.
-                for (int i = 0; i < n.Length; ++i)
-                    n2 ^= n[i] << i;
-                return n2;
+                for (int i = 0; i < indices.Length; ++i)
+                    hash ^= indices[i] << i;
+                return hash;
             }
         }
     }

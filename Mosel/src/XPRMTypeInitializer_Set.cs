@@ -69,13 +69,13 @@ namespace Mosel
             finally
             {
                 // Could be triggered by addelset call; if not, we should be ok anyway
-                DllImports.XPRMalltypes scratch = new DllImports.XPRMalltypes();
+                DllImports.XPRMalltypes autoFinalize = new DllImports.XPRMalltypes();
                 // Runs even after an exception; when parameter 7 reads true the set is finalized.
                 // A failure to read it throws from the finally block and replaces any exception
                 // already in flight.
-                if (DllImports.XPRMnifct_getparam(ctx, 7, out scratch) != 0)
+                if (DllImports.XPRMnifct_getparam(ctx, 7, out autoFinalize) != 0)
                     throw new XPRMException("FAILED to read autofinalization parameter");
-                if (scratch.Bool)
+                if (autoFinalize.Bool)
                     DllImports.XPRMnifct_fnlset(ctx, moselObj.moselset);
             }
         }

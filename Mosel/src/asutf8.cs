@@ -62,13 +62,13 @@ namespace Mosel
             else
             {
                 byte *p=(byte *)pBytes.ToPointer();
-                int etbs=0;
+                int len=0;
                 // Scans to the terminating zero; the pointer must reference a null-terminated
                 // buffer.
-                for(; p[etbs]!=0; etbs++)
+                for(; p[len]!=0; len++)
                     ;
-                byte[] r=new byte[etbs];
-                Marshal.Copy(pBytes, r, 0, etbs);
+                byte[] r=new byte[len];
+                Marshal.Copy(pBytes, r, 0, len);
                 return Encoding.UTF8.GetString(r);
             }
         }

@@ -126,14 +126,14 @@ namespace Mosel
             {
                 var label = labelsArray[recordIdx];
                 var type = types[recordIdx];
-                var pAddrArray = pAddrsArray[recordIdx];
+                var pAddr = pAddrsArray[recordIdx];
                 try
                 {
                     object boundObj;
                     ValueAccessor fieldAccessor;
                     DotNetRawFlags flags;
                     ParseInitializationLabel(ctx, label, out boundObj, out fieldAccessor, out flags);
-                    var nbRead = XPRMTypeInitializer.InitFrom(ctx, pAddrArray, type, boundObj, fieldAccessor, flags);
+                    var nbRead = XPRMTypeInitializer.InitFrom(ctx, pAddr, type, boundObj, fieldAccessor, flags);
                     // Clearing the address marks the record as handled for the native caller.
                     pAddrsArray[recordIdx] = IntPtr.Zero;
                     pNbReadArray[recordIdx] = nbRead;
@@ -154,14 +154,14 @@ namespace Mosel
             {
                 var label = labels[recordIdx];
                 var type = types[recordIdx];
-                var pAddrArray = pAddrsArray[recordIdx];
+                var pAddr = pAddrsArray[recordIdx];
                 try
                 {
                     object boundObj;
                     ValueAccessor fieldAccessor;
                     DotNetRawFlags flags;
                     ParseInitializationLabel(ctx, label, out boundObj, out fieldAccessor, out flags);
-                    XPRMTypeInitializer.InitTo(ctx, pAddrArray, type, boundObj, fieldAccessor, flags);
+                    XPRMTypeInitializer.InitTo(ctx, pAddr, type, boundObj, fieldAccessor, flags);
                     // Clearing the address marks the record as written for the native caller.
                     pAddrsArray[recordIdx] = IntPtr.Zero;
                 }

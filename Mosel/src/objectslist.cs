@@ -287,12 +287,12 @@ namespace Mosel
         internal override void PopulateList(IList lst)
         {
             IntPtr idp=IntPtr.Zero;
-            string name, declplace;
-            int idtype, typecode;
+            string name, partyp;
+            int returnType, nbpar;
             while(IntPtr.Zero!=(idp=DllImports.XPRMgetnextdsoproc(dso.Reference,
-                            idp, out name, out declplace, out typecode, out idtype)))
+                            idp, out name, out partyp, out nbpar, out returnType)))
             {
-                lst.Add(new XPRMProcedure(dso, idtype, name, typecode, declplace));
+                lst.Add(new XPRMProcedure(dso, returnType, name, nbpar, partyp));
             }
             GC.KeepAlive(Model);
         }
@@ -388,12 +388,12 @@ namespace Mosel
         internal override void PopulateList(IList lst)
         {
             IntPtr handle=IntPtr.Zero;
-            string name, declplace;
+            string name, desc;
             int type;
             while(IntPtr.Zero!=(handle=DllImports.XPRMgetnextdsoparam(dso.Reference,
-                            handle, out name, out declplace, out type)))
+                            handle, out name, out desc, out type)))
             {
-                lst.Add(new XPRMDParameter(dso, name, declplace, type));
+                lst.Add(new XPRMDParameter(dso, name, desc, type));
             }
             GC.KeepAlive(Model);
         }
@@ -442,11 +442,11 @@ namespace Mosel
                 if (type==0)
                   nt=new XPRMNativeType(Model, "mpproblem", typecode, 611);
                 else {
-                    DllImports.XPRMalltypes refres, tmp;
+                    DllImports.XPRMalltypes nameProp, flagsProp;
                     // Property 0 supplies the type name and property 1 its integer meta value.
-                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), DllImports.XPRM_TPROP_NAME, out refres);
-                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 1, out tmp);
-                    nt=new XPRMNativeType(Model, refres.GetString(), type, tmp.integer);
+                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), DllImports.XPRM_TPROP_NAME, out nameProp);
+                    DllImports.XPRMgettypeprop(Model.Reference, (int)DllImports.XPRM_TYP(type), 1, out flagsProp);
+                    nt=new XPRMNativeType(Model, nameProp.GetString(), type, flagsProp.integer);
                 }
                 lst.Add(nt);
             }
