@@ -40,11 +40,11 @@ namespace Mosel.Tests
         };
 
         [Fact]
-        public void M7_DotNetDriver()
+        public void DotNetDriver()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader(
-                "model M7\ndeclarations\n n, k: integer\n s: string\n S: set of string\n L: list of real\n A, B: dynamic array(S) of real\nend-declarations\n" +
+                "model DotNet\ndeclarations\n n, k: integer\n s: string\n S: set of string\n L: list of real\n A, B: dynamic array(S) of real\nend-declarations\n" +
                 "initializations from \"dotnet:src.From\"\n n s S L A\nend-initializations\ninitializations to \"dotnet:to\"\n n s S L A\nend-initializations\n" +
                 "initializations to \"dotnet:text\"\n n A\nend-initializations\ninitializations from \"dotnet:bytes\"\n k as \"n\" B as \"A\"\nend-initializations\nend-model\n"));
             m.Bind("src", new Src { From = Sender(new() {
@@ -63,11 +63,11 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M8_DotNetRawDriver()
+        public void DotNetRawDriver()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader(
-                "model M8\ndeclarations\n n: integer\n S: set of string\n A: array(S) of real\n R: record f: integer; g: string end-record\n Z: dynamic array(S) of real\nend-declarations\n" +
+                "model DotNetRaw\ndeclarations\n n: integer\n S: set of string\n A: array(S) of real\n R: record f: integer; g: string end-record\n Z: dynamic array(S) of real\nend-declarations\n" +
                 "initializations from \"dotnetraw:\"\n n as \"d.N\" S as \"d.Names\" A as \"d.Dict(Key, Value)\" R as \"d.Rec(J, I)\"\nend-initializations\n" +
                 "initializations to \"dotnetraw:\"\n n as \"e.N\" S as \"e.Names\" A as \"e.Rows(I, V)\" R as \"e.Rec(J, I)\" A as \"e.Cells(I, V)\" Z as \"e.Rows2(I, V)\"\nend-initializations\nend-model\n"));
             x.Bind("d", new Data { N = 4, Names = new[] { "a" }, Dict = new() { ["b"] = 2.5 }, Rec = new Row { I = "r", J = 7 } });

@@ -28,7 +28,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M10_ProblemAndSolution()
+        public void ProblemAndSolution()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader(Lp));
@@ -65,7 +65,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M11_ModulesAndDrivers()
+        public void ModulesAndDrivers()
         {
             using XPRM x = Licence.Init();
             Assert.Equal(new[] { "mmdotnet", "mmlpsolve" }, x.Modules.Cast<XPRMModule>().Select(d => d.Name));
@@ -98,7 +98,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M12_Debugger()
+        public void Debugger()
         {
             using XPRM x = Licence.Init();
             string src = Path.Combine(Path.GetTempPath(), "dbg.mos");
@@ -120,7 +120,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M13_Annotations()
+        public void Annotations()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader("!@doc.title Annotated\nmodel A\ndeclarations\n!@doc.descr the count\n!@doc.unit pieces\n" +
@@ -132,7 +132,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M14_Dependencies()
+        public void Dependencies()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader("model D\nuses \"mmdotnet\", \"mmlpsolve\"\nrequirements\n R: real\n T: set of string\n" +
@@ -143,7 +143,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M15_MemoryBlocks()
+        public void MemoryBlocks()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader("model M\ndeclarations\n B: memblock(16)\nend-declarations\nend-model\n"));

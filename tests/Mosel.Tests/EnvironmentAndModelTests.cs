@@ -7,14 +7,14 @@ using Xunit;
 
 namespace Mosel.Tests
 {
-    public class JobTests
+    public class EnvironmentAndModelTests
     {
         const string Small = "model \"Small\"\nversion 2.3.4\nparameters\n N = 3\n T = \"abc\"\nend-parameters\nwrite(\"N=\", N)\nwriteln(\" T=\", T)\nexit(N)\nend-model\n";
 
         static string Temp(string name) => Path.Combine(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "moseltests")).FullName, name);
 
         [Fact]
-        public void M1_Environment()
+        public void Environment()
         {
             Assert.False(XPRM.IsEnvironmentInitialized);
             var e = Assert.Throws<XPRMLicenseException>(() => XPRM.Init());
@@ -31,7 +31,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M2_Licensing()
+        public void Licensing()
         {
             using XPRM x = Licence.Init();
             XPRMLicense lic = XPRM.License(Temp("lic.dat"));
@@ -44,21 +44,21 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M3_Compile()
+        public void Compile()
         {
             using XPRM x = Licence.Init();
-            string src = Temp("m3.mos");
+            string src = Temp("compile.mos");
             File.WriteAllText(src, Small);
-            File.Delete(Temp("m3.bim"));
+            File.Delete(Temp("compile.bim"));
             x.Compile(src);
-            x.Compile("", src, Temp("m3b.bim"));
+            x.Compile("", src, Temp("compile2.bim"));
             var fromFile = new MemoryStream();
             x.Compile("", src, fromFile);
             var fromReader = new MemoryStream();
             x.Compile("", new StringReader(Small), fromReader);
             var fromStream = new MemoryStream();
             x.Compile("", new MemoryStream(Encoding.UTF8.GetBytes(Small)), fromStream);
-            Assert.Equal(File.ReadAllBytes(Temp("m3.bim")).Length, File.ReadAllBytes(Temp("m3b.bim")).Length);
+            Assert.Equal(File.ReadAllBytes(Temp("compile.bim")).Length, File.ReadAllBytes(Temp("compile2.bim")).Length);
             Assert.True(fromReader.Length > 0 && fromStream.Length == fromReader.Length);
             fromStream.Position = 0;
             using XPRMModel m = x.LoadModel(fromStream);
@@ -68,10 +68,10 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M4_Load()
+        public void Load()
         {
             using XPRM x = Licence.Init();
-            string src = Temp("m4.mos"), bim = Temp("m4.bim");
+            string src = Temp("load.mos"), bim = Temp("load.bim");
             File.WriteAllText(src, Small);
             x.Compile("-g", src, bim, "user text");
             XPRMModel a = x.LoadModel(bim);
@@ -82,7 +82,7 @@ namespace Mosel.Tests
             Assert.Equal("2.3.4", a.Version.ToString());
             Assert.Equal(new[] { a.Number + 1, a.Number + 3 }, new[] { b.Number, d.Number });
             Assert.Equal("user text", a.UserComment);
-            Assert.Contains("m4.mos", a.SysComment);
+            Assert.Contains("load.mos", a.SysComment);
             Assert.Contains("-g", a.SysComment);
             Assert.Equal((ulong)new FileInfo(bim).Length, a.Size);
             Assert.True(Math.Abs((DateTime.UtcNow - a.Date).TotalMinutes) < 5);
@@ -94,7 +94,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M5_Run()
+        public void Run()
         {
             using XPRM x = Licence.Init();
             using XPRMModel m = x.CompileAndLoad(new StringReader(Small));
@@ -126,12 +126,12 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M6_Streams()
+        public void Streams()
         {
             using XPRM x = Licence.Init();
             var err = new StringWriter();
             x.SetDefaultStream(XPRMStreamType.F_ERROR, err);
-            string file = Temp("m6.txt");
+            string file = Temp("streams.txt");
             x.SetDefaultStream(XPRMStreamType.F_OUTPUT, file);
             x.SetDefaultStream(XPRMStreamType.F_INPUT, new StringReader(""));
             Assert.Throws<XPRMException>(() => x.SetDefaultStream(XPRMStreamType.F_INPUT, new StringWriter()));
@@ -180,10 +180,10 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M9_Identifiers()
+        public void Identifiers()
         {
             using XPRM x = Licence.Init();
-            string data = Temp("m9.dat");
+            string data = Temp("identifiers.dat");
             File.WriteAllText(data, "i: 4\nI: [a b]\nJ: [1 2]\nA: [(a) 1.5 (b) 2.5]\nD: [(a 1) 10 (b 2) 20]\nL: [3 1 2]\nu: [0.5 'v']\nr: [7]\ny: 'z'\n");
             using XPRMModel m = x.CompileAndLoad(new StringReader(
                 "model Ids\nparameters\n N = 3\n R = 1.5\nend-parameters\ndeclarations\n C = 5\n i: integer\n I: set of string\n J: set of integer\n" +
@@ -240,7 +240,7 @@ namespace Mosel.Tests
         }
 
         [Fact]
-        public void M16_PathsAndVersions()
+        public void PathsAndVersions()
         {
             using XPRM x = Licence.Init();
             string old = x.WorkDir, dir = Path.GetDirectoryName(Temp("x"));
